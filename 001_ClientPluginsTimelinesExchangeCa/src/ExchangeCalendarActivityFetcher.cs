@@ -1,0 +1,44 @@
+using ClientPlugins.Timelines.ExchangeCalendar.LegacyApi;
+using Finkit.ManicTime.Client.Plugins;
+using Finkit.ManicTime.Common.Servers.Repositories;
+using Finkit.ManicTime.Plugins;
+using Finkit.ManicTime.Plugins.Activities;
+using Finkit.ManicTime.Plugins.Timelines;
+using Finkit.ManicTime.Shared.AppSettings;
+using Finkit.ManicTime.Shared.Helpers;
+using Finkit.ManicTime.Shared.Time;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace ClientPlugins.Timelines.ExchangeCalendar;
+public partial class ExchangeCalendarActivityFetcher : IActivityFetcher
+{
+	private readonly ITimelineEntityFactory _timelineEntityFactory;
+	private readonly Office365Credentials _credentials;
+	private readonly Office365CalendarService _office365CalenderService;
+	private readonly IPE _IPE;
+	private readonly GlobalAppSettings _globalAppSettings;
+
+	public ExchangeCalendarActivityFetcher(ITimelineEntityFactory timelineEntityFactory, Office365Credentials credentials, Office365CalendarService office365CalenderService, IPE iIpe, GlobalAppSettings globalAppSettings)
+	{
+		_timelineEntityFactory = timelineEntityFactory;
+		_office365CalenderService = office365CalenderService;
+		_credentials = credentials;
+		_IPE = iIpe;
+		_globalAppSettings = globalAppSettings;
+	}
+
+	public IEnumerable<Activity> Enumerate(Timeline timeline, int startDate, int endDate, string query, bool matchAdditionalData)
+	{
+		// Only the timeline is passed on, so startDate, endDate, query and matchAdditionalData do
+		// not narrow what the calendar service returns.
+		var activities = GetActivitiesFromOffice365Api(timeline);
+
+		// Activities are yielded in ascending end time whatever order the service returns them in;
+		// the sort runs on first enumeration, not on the call.
+		foreach (var activity in activities.OrderBy(a => a.EndTime))
+		{
+			yield return activity;
+		}
+	}
+}

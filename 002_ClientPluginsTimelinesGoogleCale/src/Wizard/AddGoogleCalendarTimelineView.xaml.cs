@@ -1,0 +1,14 @@
+using Oblatix.ManicTime.Client;
+using Oblatix.ManicTime.Client.Main.Views;
+
+// ReSharper disable once CheckNamespace
+namespace ClientPlugins.Timelines.GoogleCalendar.Wizard;
+
+public partial class AddGoogleCalendarTimelineView
+{
+    public AddGoogleCalendarTimelineView()
+    {
+        // Builds the XAML tree; AuthorizeBtn is null until this has run.
+        InitializeComponent();
+    }
+}

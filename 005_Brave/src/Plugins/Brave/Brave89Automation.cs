@@ -1,0 +1,52 @@
+using System;
+using ManicTime.Client.Tracker.EventTracking.Publishers.ApplicationTracking;
+using ManicTime.Client.Tracker.Win.EventTracking.Publishers.ApplicationTracking.Handlers.DocumentTracking;
+using Microsoft.Extensions.Logging;
+using Plugins.Common;
+using UIAComWrapper;
+
+namespace Plugins.Brave
+{
+    public class Brave89Automation : IAutomationDocumentRetreiver
+    {
+        private readonly AutomationPath path;
+        private ILogger<Brave89Automation> logger;
+
+        public Brave89Automation(ILoggerFactory loggerFactory)
+        {
+            logger = loggerFactory.CreateLogger<Brave89Automation>();
+            var rules = new[]
+            {
+                new AutomationNodeRule(ControlType.Pane),
+                new AutomationNodeRule(ControlType.Pane),
+                new AutomationNodeRule(ControlType.Pane),
+                new AutomationNodeRule(ControlType.ToolBar),
+                new AutomationNodeRule(ControlType.Group),
+                new AutomationNodeRule(ControlType.Edit)
+            };
+            path = new AutomationPath(rules, logger, true);
+        }
+
+        public bool TestRules(nint windowHandle)
+        {
+            logger.LogDebug(StringDecoder.DecodeString(25897));
+            return path.TestPath(windowHandle);
+        }
+
+        public DocumentInfo GetDocumentFromProcess(nint windowHandle)
+        {
+            var uri = b.eh(path.GetTextValue(windowHandle));
+            if (uri != null)
+            {
+                return new DocumentInfo
+                {
+                    DocumentGroupName = uri.Host,
+                    DocumentName = uri.ToString(),
+                    DocumentType = StringDecoder.DecodeString(26036)
+                };
+            }
+
+            return null;
+        }
+    }
+}
