@@ -1,0 +1,93 @@
+// Stand-in for the host's part in loading a plug-in: runs its configurator, creates its [Plugin]
+// classes, calls its [Plugin] static methods and finds its retrievers and status providers.
+// Shared by the example host and the tests, so both reach a plug-in as the host does.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using Finkit.ManicTime.Shared.Plugins;
+using ManicTime;
+using ManicTime.Client.Tracker.EventTracking.Handlers.StatusTracking;
+using ManicTime.Client.Tracker.EventTracking.Publishers.ApplicationTracking;
+using Microsoft.Extensions.DependencyInjection;
+
+namespace Finkit.ManicTime.Client.Plugins
+{
+    public sealed class PluginHost : IDisposable
+    {
+        private readonly ServiceProvider _services;
+
+        public PluginHost(Assembly assembly)
+        {
+            Assembly = assembly;
+            var types = assembly.GetTypes();
+            var services = new ServiceCollection();
+            AddHostServices(services);
+
+            var hostProvider = services.BuildServiceProvider();
+            foreach (var type in types.Where(t => typeof(IServiceConfigurator).IsAssignableFrom(t) && !t.IsAbstract))
+            {
+                ((IServiceConfigurator)ActivatorUtilities.CreateInstance(hostProvider, type)).ConfigureServices(services);
+            }
+
+            var pluginTypes = types.Where(t => t.IsClass && t.GetCustomAttribute<PluginAttribute>() != null).ToArray();
+            AddFuncFactories(services, pluginTypes);
+            _services = services.BuildServiceProvider();
+
+            Plugins = pluginTypes.Select(t => ActivatorUtilities.CreateInstance(_services, t)).ToList();
+            PluginResults = types
+                .SelectMany(t => t.GetMethods(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
+                .Where(m => m.GetCustomAttribute<PluginAttribute>() != null)
+                .Select(m => m.Invoke(null, m.GetParameters().Select(p => _services.GetRequiredService(p.ParameterType)).ToArray()))
+                .Where(r => r != null)
+                .ToList();
+
+            DocumentRetreivers = Find<IDocumentRetreiver, DocumentRetreiverAttribute>(types);
+            StatusProviders = Find<IApplicationStatusProvider, ApplicationStatusProviderAttribute>(types);
+        }
+
+        public Assembly Assembly { get; }
+        public IServiceProvider Services => _services;
+        public IReadOnlyList<object> Plugins { get; }
+        public IReadOnlyList<object> PluginResults { get; }
+        public IReadOnlyList<IDocumentRetreiver> DocumentRetreivers { get; }
+        public IReadOnlyList<IApplicationStatusProvider> StatusProviders { get; }
+
+        public T Resolve<T>() => _services.GetRequiredService<T>();
+
+        private static void AddHostServices(IServiceCollection services)
+        {
+        }
+
+        /// <summary>A [Plugin] class may take a Func&lt;T&gt; of a registered service.</summary>
+        private static void AddFuncFactories(IServiceCollection services, IEnumerable<Type> pluginTypes)
+        {
+            var funcTypes = pluginTypes.SelectMany(t => t.GetConstructors()).SelectMany(c => c.GetParameters())
+                .Select(p => p.ParameterType)
+                .Where(t => t.IsGenericType && t.GetGenericTypeDefinition() == typeof(Func<>))
+                .Distinct();
+            foreach (var funcType in funcTypes)
+            {
+                var serviceType = funcType.GetGenericArguments()[0];
+                var create = typeof(PluginHost).GetMethod(nameof(CreateFunc), BindingFlags.NonPublic | BindingFlags.Static)!
+                    .MakeGenericMethod(serviceType);
+                services.AddSingleton(funcType, sp => create.Invoke(null, new object[] { sp }));
+            }
+        }
+
+        private static Func<T> CreateFunc<T>(IServiceProvider services) => services.GetRequiredService<T>;
+
+        /// <summary>What the plug-in registered, then its marked classes that it did not.</summary>
+        private List<T> Find<T, TAttribute>(IEnumerable<Type> types) where TAttribute : Attribute
+        {
+            var found = _services.GetServices<T>().ToList();
+            found.AddRange(types
+                .Where(t => typeof(T).IsAssignableFrom(t) && !t.IsAbstract && t.GetCustomAttribute<TAttribute>() != null)
+                .Where(t => found.All(f => f.GetType() != t))
+                .Select(t => (T)ActivatorUtilities.CreateInstance(_services, t)));
+            return found;
+        }
+
+        public void Dispose() => _services.Dispose();
+    }
+}
