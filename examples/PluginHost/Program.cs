@@ -40,6 +40,19 @@ switch (rest.FirstOrDefault())
         return 2;
 }
 
+// The answer, or where the call stopped.
+string Answer(Func<object> ask)
+{
+    try
+    {
+        return ask()?.ToString() ?? "none";
+    }
+    catch (Exception ex)
+    {
+        return $"{ex.GetType().Name}: {ex.Message}";
+    }
+}
+
 int? OptionalInt(string text) => int.TryParse(text, out var value) ? value : null;
 
 void Document(string[] a)
@@ -56,8 +69,8 @@ void Document(string[] a)
     {
         if (poll > 1) Thread.Sleep(1000);
         foreach (var retriever in host.DocumentRetreivers)
-            Console.WriteLine($"{poll} {retriever.GetType().Name}: {retriever.GetDocument(application)?.ToString() ?? "none"}");
+            Console.WriteLine($"{poll} {retriever.GetType().Name}: {Answer(() => retriever.GetDocument(application))}");
         foreach (var provider in host.StatusProviders)
-            Console.WriteLine($"{poll} {provider.GetType().Name}: {provider.GetApplicationStatus(process, application.WindowHandle)?.ToString() ?? "none"}");
+            Console.WriteLine($"{poll} {provider.GetType().Name}: {Answer(() => provider.GetApplicationStatus(process, application.WindowHandle))}");
     }
 }

@@ -57,6 +57,7 @@ namespace Finkit.ManicTime.Client.Plugins
 
         private static void AddHostServices(IServiceCollection services)
         {
+            services.AddLogging();
         }
 
         /// <summary>A [Plugin] class may take a Func&lt;T&gt; of a registered service.</summary>
