@@ -1,9 +1,9 @@
 using System;
 using System.IO;
-using Oblatix.ManicTime.Shared;
-using Oblatix.ManicTime.Shared.AppSettings;
-using Oblatix.ManicTime.Shared.Logging;
-using Oblatix.ManicTime.Shared.Plugins;
+using Finkit.ManicTime.Shared;
+using Finkit.ManicTime.Shared.AppSettings;
+using Finkit.ManicTime.Shared.Logging;
+using Finkit.ManicTime.Shared.Plugins;
 
 namespace Plugins.CustomTitle;
 

@@ -254,8 +254,9 @@ namespace Plugins.CustomTitle
             lock (this._lock)
             {
                 // Taking the lock keeps a reload from clearing rules mid-lookup. Both files are
-                // reread on the next GetDocument.
+                // reread on the next GetDocument, and the window's cached document is dropped.
                 this._rules = null;
+                this._recentFileCache.Clear();
             }
         }
 

@@ -2,16 +2,20 @@
 // Usage: PluginHost <assembly> [--option value]... <command> [arguments]
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Threading;
 using Finkit.ManicTime.Client.Plugins;
+using Finkit.ManicTime.Shared.AppSettings;
+using Finkit.ManicTime.Shared.Plugins.ServiceProviders.Manager;
 using ManicTime.Client.Tracker.EventTracking.Handlers.StatusTracking;
 using ManicTime.Client.Tracker.EventTracking.Publishers.ApplicationTracking;
 
 if (args.Length < 2)
 {
     Console.Error.WriteLine("usage: PluginHost <assembly> [--option value]... <command> [arguments]");
+    Console.Error.WriteLine("  options: --set <key>=<value> (a setting, repeatable), --data <dir>, --content <dir>");
     Console.Error.WriteLine("  document <process> <title> <pid> <major> <hwnd> <polls>");
     return 2;
 }
@@ -29,7 +33,12 @@ for (var i = 1; i < args.Length; i++)
     else rest.Add(args[i]);
 }
 
-using var host = new PluginHost(Assembly.Load(new AssemblyName(args[0])));
+var assembly = Assembly.Load(new AssemblyName(args[0]));
+var assemblyDir = Path.GetDirectoryName(assembly.Location);
+var settings = new GlobalAppSettings(options.GetValueOrDefault("data")?.Last() ?? assemblyDir,
+    options.GetValueOrDefault("set", new List<string>()).Select(x => x.Split('=', 2)).ToDictionary(x => x[0], x => x[1]));
+var context = new PluginContext { AssemblyDir = assemblyDir, ContentDir = options.GetValueOrDefault("content")?.Last() ?? assemblyDir };
+using var host = new PluginHost(assembly, context, settings);
 switch (rest.FirstOrDefault())
 {
     case "document":

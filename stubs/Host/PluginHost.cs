@@ -3,9 +3,12 @@
 // Shared by the example host and the tests, so both reach a plug-in as the host does.
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Reflection;
+using Finkit.ManicTime.Shared.AppSettings;
 using Finkit.ManicTime.Shared.Plugins;
+using Finkit.ManicTime.Shared.Plugins.ServiceProviders.Manager;
 using ManicTime;
 using ManicTime.Client.Tracker.EventTracking.Handlers.StatusTracking;
 using ManicTime.Client.Tracker.EventTracking.Publishers.ApplicationTracking;
@@ -17,12 +20,13 @@ namespace Finkit.ManicTime.Client.Plugins
     {
         private readonly ServiceProvider _services;
 
-        public PluginHost(Assembly assembly)
+        /// <summary>Loads the plug-in; its context and the settings default to its assembly's folder.</summary>
+        public PluginHost(Assembly assembly, PluginContext context = null, GlobalAppSettings settings = null)
         {
             Assembly = assembly;
             var types = assembly.GetTypes();
             var services = new ServiceCollection();
-            AddHostServices(services);
+            AddHostServices(services, assembly, context, settings);
 
             var hostProvider = services.BuildServiceProvider();
             foreach (var type in types.Where(t => typeof(IServiceConfigurator).IsAssignableFrom(t) && !t.IsAbstract))
@@ -55,8 +59,12 @@ namespace Finkit.ManicTime.Client.Plugins
 
         public T Resolve<T>() => _services.GetRequiredService<T>();
 
-        private static void AddHostServices(IServiceCollection services)
+        private static void AddHostServices(IServiceCollection services, Assembly assembly, PluginContext context,
+            GlobalAppSettings settings)
         {
+            var assemblyDir = Path.GetDirectoryName(assembly.Location);
+            services.AddSingleton(context ?? new PluginContext { AssemblyDir = assemblyDir, ContentDir = assemblyDir });
+            services.AddSingleton(settings ?? new GlobalAppSettings(assemblyDir));
         }
 
         /// <summary>A [Plugin] class may take a Func&lt;T&gt; of a registered service.</summary>
@@ -88,6 +96,10 @@ namespace Finkit.ManicTime.Client.Plugins
             return found;
         }
 
-        public void Dispose() => _services.Dispose();
+        public void Dispose()
+        {
+            foreach (var plugin in Plugins.OfType<IDisposable>()) plugin.Dispose();
+            _services.Dispose();
+        }
     }
 }
