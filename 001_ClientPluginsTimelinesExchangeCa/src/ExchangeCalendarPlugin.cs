@@ -1,16 +1,16 @@
 using System;
 using ClientPlugins.Timelines.ExchangeCalendar.Wizard;
-using Oblatix.ManicTime.Client.ActivityTimelines;
-using Oblatix.ManicTime.Client.Plugins;
-using Oblatix.ManicTime.Client.Views;
-using Oblatix.ManicTime.Client.Views.DayView;
-using Oblatix.ManicTime.Client.Views.DayView.ViewModels;
-using Oblatix.ManicTime.Common;
-using Oblatix.ManicTime.Plugins;
-using Oblatix.ManicTime.Plugins.Activities;
-using Oblatix.ManicTime.Plugins.Timelines;
-using Oblatix.ManicTime.Shared.Plugins;
-using Oblatix.ManicTime.Shared.Plugins.ServiceProviders.Manager;
+using Finkit.ManicTime.Client.ActivityTimelines;
+using Finkit.ManicTime.Client.Plugins;
+using Finkit.ManicTime.Client.Views;
+using Finkit.ManicTime.Client.Views.DayView;
+using Finkit.ManicTime.Client.Views.DayView.ViewModels;
+using Finkit.ManicTime.Common;
+using Finkit.ManicTime.Plugins;
+using Finkit.ManicTime.Plugins.Activities;
+using Finkit.ManicTime.Plugins.Timelines;
+using Finkit.ManicTime.Shared.Plugins;
+using Finkit.ManicTime.Shared.Plugins.ServiceProviders.Manager;
 
 namespace ClientPlugins.Timelines.ExchangeCalendar;
 

@@ -1,5 +1,5 @@
 using System;
-using Oblatix.ManicTime.Plugins.Timelines;
+using Finkit.ManicTime.Plugins.Timelines;
 
 namespace ClientPlugins.Timelines.ExchangeCalendar
 {

@@ -5,7 +5,9 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using Finkit.ManicTime.Client.Plugins.Servers;
 using Finkit.ManicTime.Shared.Plugins;
+using Finkit.ManicTime.Shared.Plugins.ServiceProviders.Manager;
 using ManicTime;
 using ManicTime.Client.Tracker.EventTracking.Handlers.StatusTracking;
 using ManicTime.Client.Tracker.EventTracking.Publishers.ApplicationTracking;
@@ -23,6 +25,7 @@ namespace Finkit.ManicTime.Client.Plugins
             var types = assembly.GetTypes();
             var services = new ServiceCollection();
             AddHostServices(services);
+            services.AddSingleton(new PluginContext(assembly));
 
             var hostProvider = services.BuildServiceProvider();
             foreach (var type in types.Where(t => typeof(IServiceConfigurator).IsAssignableFrom(t) && !t.IsAbstract))
@@ -57,6 +60,7 @@ namespace Finkit.ManicTime.Client.Plugins
 
         private static void AddHostServices(IServiceCollection services)
         {
+            CalendarHostServices.Add(services);
         }
 
         /// <summary>A [Plugin] class may take a Func&lt;T&gt; of a registered service.</summary>
