@@ -23,6 +23,7 @@ namespace ClientPlugins.Timelines.GoogleCalendar
             services.AddSingleton<GoogleCalendarImporter>();
             services.AddSingleton<GoogleCalendarDayViewLoader>();
             services.AddSingleton<GoogleCalendarActivityFetcher>();
+            services.AddTransient<Wizard.AddGoogleCalendarTimelineViewModel>();
         }
     }
 }

@@ -1,13 +1,15 @@
 using System;
 using System.Collections.Concurrent;
-using Oblatix.ManicTime.Client;
-using Oblatix.ManicTime.Plugins.Timelines;
+using Finkit.ManicTime.Client;
+using Finkit.ManicTime.Plugins.Timelines;
 
 // ReSharper disable once CheckNamespace
 namespace ClientPlugins.Timelines.GoogleCalendar;
 
 public class GoogleCalendarTimeline : Timeline
 {
+    public const string TYPE_NAME = GoogleCalendarPlugin.TimelineTypeName;
+
     public int GroupColor
     {
         // The getter and setter must use the same property key, or a stored colour would never be

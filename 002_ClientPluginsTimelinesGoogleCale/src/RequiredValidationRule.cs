@@ -1,6 +1,6 @@
 using System.Globalization;
 using System.Windows.Controls;
-using Oblatix.ManicTime.Client;
+using Finkit.ManicTime.Client;
 
 // ReSharper disable once CheckNamespace
 namespace ClientPlugins.Timelines.GoogleCalendar;

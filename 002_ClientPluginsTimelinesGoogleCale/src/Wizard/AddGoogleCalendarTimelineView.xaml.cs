@@ -1,5 +1,5 @@
-using Oblatix.ManicTime.Client;
-using Oblatix.ManicTime.Client.Main.Views;
+using Finkit.ManicTime.Client;
+using Finkit.ManicTime.Client.Main.Views;
 
 // ReSharper disable once CheckNamespace
 namespace ClientPlugins.Timelines.GoogleCalendar.Wizard;

@@ -287,10 +287,10 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
 				}
 
 				// Built but added to the wizard state only after a calendar is ticked below.
-				calendarTimeline = (GoogleCalendarTimeline)this.timelineFactory.Create(typeof(GoogleCalendarTimeline).FullName, GoogleCalendarTimeline.TYPE_NAME);
+				calendarTimeline = (GoogleCalendarTimeline)this.timelineFactory.Create(GoogleCalendarPlugin.TimelineTypeName, GoogleCalendarTimeline.TYPE_NAME);
 				calendarTimeline.TimelineKey = googleAccountClientId;
 				calendarTimeline.SourceAddress = string.Empty;
-				calendarTimeline.SourceTypeName = typeof(GoogleCalendarTimeline).FullName;
+				calendarTimeline.SourceTypeName = GoogleCalendarPlugin.SourceTypeName;
 			}
 			else
 			{
