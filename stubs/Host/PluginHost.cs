@@ -22,7 +22,10 @@ namespace Finkit.ManicTime.Client.Plugins
         public PluginHost(Assembly assembly)
         {
             Assembly = assembly;
-            var types = assembly.GetTypes();
+            Type[] types;
+            try { types = assembly.GetTypes(); }
+            // WPF views don't load off Windows: the host goes on with the plug-in's other types.
+            catch (ReflectionTypeLoadException e) { types = e.Types.Where(t => t != null).ToArray(); }
             var services = new ServiceCollection();
             AddHostServices(services);
             services.AddSingleton(new PluginContext(assembly));
