@@ -6,6 +6,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using Finkit.ManicTime.Client.Plugins.Servers;
 using Finkit.ManicTime.Shared.AppSettings;
 using Finkit.ManicTime.Shared.Plugins;
 using Finkit.ManicTime.Shared.Plugins.ServiceProviders.Manager;
@@ -24,7 +25,10 @@ namespace Finkit.ManicTime.Client.Plugins
         public PluginHost(Assembly assembly, PluginContext context = null, GlobalAppSettings settings = null)
         {
             Assembly = assembly;
-            var types = assembly.GetTypes();
+            Type[] types;
+            try { types = assembly.GetTypes(); }
+            // WPF views don't load off Windows: the host goes on with the plug-in's other types.
+            catch (ReflectionTypeLoadException e) { types = e.Types.Where(t => t != null).ToArray(); }
             var services = new ServiceCollection();
             AddHostServices(services, assembly, context, settings);
 
@@ -64,7 +68,10 @@ namespace Finkit.ManicTime.Client.Plugins
         {
             services.AddLogging();
             var assemblyDir = Path.GetDirectoryName(assembly.Location);
-            services.AddSingleton(context ?? new PluginContext { AssemblyDir = assemblyDir, ContentDir = assemblyDir });
+            context ??= new PluginContext { AssemblyDir = assemblyDir, ContentDir = assemblyDir };
+            context.Spec ??= new PluginSpec { Name = assembly.GetName().Name };
+            services.AddSingleton(context);
+            CalendarHostServices.Add(services);
             services.AddSingleton(settings ?? new GlobalAppSettings(assemblyDir));
         }
 
