@@ -45,7 +45,17 @@ public partial class ExchangeCalendarDayViewLoader : IDayViewLoader
 			// every key.
 			if (timelines.Count == 1)
 			{
-				var activities = GetActivitiesFromOffice365Api(timelines.First(), fromLocalTime, toLocalTime);
+				// A failed import is handed to the callback with a null result for the timeline.
+				Activity[] activities;
+				try
+				{
+					activities = GetActivitiesFromOffice365Api(timelines.First(), fromLocalTime, toLocalTime);
+				}
+				catch (Exception ex)
+				{
+					onLoadComplete(timelines.ToDictionary(a => a, a => (DayViewLoadResult)null), ex);
+					return;
+				}
 				// A null list reports no error and gives each timeline a null result rather than
 				// an empty one.
 				if (activities == null)

@@ -67,7 +67,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
                 }
                 else
                 {
-                    await authentication.RefreshTokenSilentlyAsync(forceRefresh: false).ConfigureAwait(false);
+                    await authentication.RefreshTokenSilentlyAsync(shouldAuthenticate: false).ConfigureAwait(false);
                 }
 
                 // Refresh timeline
