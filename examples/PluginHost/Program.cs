@@ -13,6 +13,7 @@ if (args.Length < 2)
 {
     Console.Error.WriteLine("usage: PluginHost <assembly> [--option value]... <command> [arguments]");
     Console.Error.WriteLine("  document <process> <title> <pid> <major> <hwnd> <polls>");
+    Console.Error.WriteLine("  list | day <timeline type> <date> <properties.json> | search <timeline type> <from> <to> <properties.json>");
     return 2;
 }
 
@@ -35,6 +36,13 @@ switch (rest.FirstOrDefault())
     case "document":
         Document(rest.Skip(1).ToArray());
         return 0;
+    case "list":
+        CalendarCommands.List(host);
+        return 0;
+    case "day":
+        return CalendarCommands.Day(host, rest.Skip(1).ToArray());
+    case "search":
+        return CalendarCommands.Search(host, rest.Skip(1).ToArray());
     default:
         Console.Error.WriteLine($"unknown command: {rest.FirstOrDefault()}");
         return 2;

@@ -22,7 +22,7 @@ namespace Finkit.ManicTime.Client.Plugins
         public PluginHost(Assembly assembly)
         {
             Assembly = assembly;
-            var types = assembly.GetTypes();
+            var types = LoadableTypes(assembly);
             var services = new ServiceCollection();
             AddHostServices(services);
             services.AddSingleton(new PluginContext(assembly));
@@ -55,6 +55,19 @@ namespace Finkit.ManicTime.Client.Plugins
         public IReadOnlyList<object> PluginResults { get; }
         public IReadOnlyList<IDocumentRetreiver> DocumentRetreivers { get; }
         public IReadOnlyList<IApplicationStatusProvider> StatusProviders { get; }
+
+        /// <summary>A plug-in's types; those that need what this machine lacks (WPF) are left out.</summary>
+        private static Type[] LoadableTypes(Assembly assembly)
+        {
+            try
+            {
+                return assembly.GetTypes();
+            }
+            catch (ReflectionTypeLoadException e)
+            {
+                return e.Types.Where(t => t != null).ToArray();
+            }
+        }
 
         public T Resolve<T>() => _services.GetRequiredService<T>();
 

@@ -14,7 +14,8 @@ public class ExchangeCalendarService
     /// </summary>
     public static IEnumerable<CalendarItemType> GetCalendarItems(string username, string password, DateTime from, DateTime to)
     {
-        Uri endPointUri = new Uri("https://outlook.office365.com/EWS/Exchange.asmx");
+        // The EXCHANGE_EWS_URL environment variable points the service elsewhere.
+        Uri endPointUri = new Uri(Environment.GetEnvironmentVariable("EXCHANGE_EWS_URL") ?? "https://outlook.office365.com/EWS/Exchange.asmx");
         BasicHttpBinding binding = new BasicHttpBinding {
             Security = new BasicHttpSecurity {
                 Mode = BasicHttpSecurityMode.Transport,
