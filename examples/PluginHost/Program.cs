@@ -2,16 +2,20 @@
 // Usage: PluginHost <assembly> [--option value]... <command> [arguments]
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Threading;
 using Finkit.ManicTime.Client.Plugins;
+using Finkit.ManicTime.Shared.AppSettings;
+using Finkit.ManicTime.Shared.Plugins.ServiceProviders.Manager;
 using ManicTime.Client.Tracker.EventTracking.Handlers.StatusTracking;
 using ManicTime.Client.Tracker.EventTracking.Publishers.ApplicationTracking;
 
 if (args.Length < 2)
 {
     Console.Error.WriteLine("usage: PluginHost <assembly> [--option value]... <command> [arguments]");
+    Console.Error.WriteLine("  options: --set <key>=<value> (a setting, repeatable), --data <dir>, --content <dir>");
     Console.Error.WriteLine("  document <process> <title> <pid> <major> <hwnd> <polls>");
     Console.Error.WriteLine("  list | day <timeline type> <date> <properties.json> | search <timeline type> <from> <to> <properties.json>");
     return 2;
@@ -30,7 +34,12 @@ for (var i = 1; i < args.Length; i++)
     else rest.Add(args[i]);
 }
 
-using var host = new PluginHost(Assembly.Load(new AssemblyName(args[0])));
+var assembly = Assembly.Load(new AssemblyName(args[0]));
+var assemblyDir = Path.GetDirectoryName(assembly.Location);
+var settings = new GlobalAppSettings(options.GetValueOrDefault("data")?.Last() ?? assemblyDir,
+    options.GetValueOrDefault("set", new List<string>()).Select(x => x.Split('=', 2)).ToDictionary(x => x[0], x => x[1]));
+var context = new PluginContext { AssemblyDir = assemblyDir, ContentDir = options.GetValueOrDefault("content")?.Last() ?? assemblyDir };
+using var host = new PluginHost(assembly, context, settings);
 switch (rest.FirstOrDefault())
 {
     case "document":
@@ -46,6 +55,19 @@ switch (rest.FirstOrDefault())
     default:
         Console.Error.WriteLine($"unknown command: {rest.FirstOrDefault()}");
         return 2;
+}
+
+// The answer, or where the call stopped.
+string Answer(Func<object> ask)
+{
+    try
+    {
+        return ask()?.ToString() ?? "none";
+    }
+    catch (Exception ex)
+    {
+        return $"{ex.GetType().Name}: {ex.Message}";
+    }
 }
 
 int? OptionalInt(string text) => int.TryParse(text, out var value) ? value : null;
@@ -64,8 +86,8 @@ void Document(string[] a)
     {
         if (poll > 1) Thread.Sleep(1000);
         foreach (var retriever in host.DocumentRetreivers)
-            Console.WriteLine($"{poll} {retriever.GetType().Name}: {retriever.GetDocument(application)?.ToString() ?? "none"}");
+            Console.WriteLine($"{poll} {retriever.GetType().Name}: {Answer(() => retriever.GetDocument(application))}");
         foreach (var provider in host.StatusProviders)
-            Console.WriteLine($"{poll} {provider.GetType().Name}: {provider.GetApplicationStatus(process, application.WindowHandle)?.ToString() ?? "none"}");
+            Console.WriteLine($"{poll} {provider.GetType().Name}: {Answer(() => provider.GetApplicationStatus(process, application.WindowHandle))}");
     }
 }

@@ -257,20 +257,12 @@ namespace Finkit.ManicTime.Shared.Plugins.ServiceProviders.Manager
 {
     public class PluginSpec
     {
-        public string Name { get; set; }
     }
 
-    /// <summary>What the host tells a plug-in about itself: its spec and its content folder.</summary>
-    public class PluginContext
+    /// <summary>The plug-in's spec, that its timeline types name.</summary>
+    public partial class PluginContext
     {
-        public PluginContext(System.Reflection.Assembly assembly)
-        {
-            Spec = new PluginSpec { Name = assembly.GetName().Name };
-            ContentDir = System.IO.Path.GetDirectoryName(assembly.Location);
-        }
-
-        public PluginSpec Spec { get; }
-        public string ContentDir { get; }
+        public PluginSpec Spec { get; } = new();
     }
 }
 

@@ -1,5 +1,5 @@
 // Stand-in for the host's timeline and source type registries, and the calendar services the
-// host hands a plug-in (translator, settings, password protection, timeline store).
+// host hands a plug-in (translator, password protection, timeline store).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -13,7 +13,6 @@ using Finkit.ManicTime.Common;
 using Finkit.ManicTime.Common.Servers.Repositories;
 using Finkit.ManicTime.Plugins;
 using Finkit.ManicTime.Plugins.Timelines;
-using Finkit.ManicTime.Shared.AppSettings;
 using Finkit.ManicTime.Shared.Environment;
 using Finkit.ManicTime.Shared.Plugins;
 using Finkit.ManicTime.Shared.Plugins.Tim;
@@ -83,7 +82,6 @@ namespace Finkit.ManicTime.Client.Plugins.Servers
         public static void Add(IServiceCollection services)
         {
             services.AddSingleton<ITranslator, Translator>();
-            services.AddSingleton<GlobalAppSettings>();
             services.AddSingleton<IPE, PlainPasswordProtection>();
             services.AddSingleton<TimelinesMessageClient>();
             services.AddSingleton<Main.Plugins.TimelineRegistry>();
