@@ -1,7 +1,8 @@
-// The example host's calendar commands: what a plug-in registered, a day view and a search of a
-// timeline, as the tracker asks its day-view loaders and activity fetchers.
+// The example host's calendar commands: what a plug-in registered, a timeline's day view and a
+// search, run as the host runs them (through the registered loaders and fetchers).
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text.Json;
@@ -10,90 +11,106 @@ using Finkit.ManicTime.Client.Main.Plugins;
 using Finkit.ManicTime.Client.Plugins;
 using Finkit.ManicTime.Client.Plugins.Servers;
 using Finkit.ManicTime.Client.Views.DayView;
-using Finkit.ManicTime.Common;
 using Finkit.ManicTime.Plugins.Activities;
 using Finkit.ManicTime.Plugins.Timelines;
 using Finkit.ManicTime.Shared.AppSettings;
+using Finkit.ManicTime.Shared.DayStartShifting;
 using Finkit.ManicTime.Shared.Time;
 
-public static class CalendarCommands
+internal static class CalendarCommands
 {
-    /// <summary>Prints the timeline types, source types, loaders, fetchers and wizards the plug-in registered.</summary>
-    public static int Registered(PluginHost host)
+    public static void List(PluginHost host)
     {
         foreach (var type in host.Resolve<TimelineRegistry>().TimelineTypes)
-            Console.WriteLine($"timeline type {type.Name}: {type.GetDefaultDisplayName()}");
+            Console.WriteLine($"timeline type {type.Name} ({type.GetDefaultDisplayName()})");
         var sources = host.Resolve<SourceTypeRegistry>();
         foreach (var source in sources.SourceTypes)
-            Console.WriteLine($"source type {source.Name}: {source.DisplayName} (help {source.HelpTopic})");
-        foreach (var (name, loader) in sources.DayViewLoaders) Console.WriteLine($"day view loader {name}: {loader.GetType().Name}");
-        foreach (var (name, fetcher) in sources.ActivityFetchers) Console.WriteLine($"activity fetcher {name}: {fetcher.GetType().Name}");
-        foreach (var name in sources.AddTimelineViewModelFactories.Keys) Console.WriteLine($"add-timeline wizard {name}");
-        return 0;
+            Console.WriteLine($"source type {source.Name} ({source.DisplayName}) icon {source.Icon32Path}");
+        foreach (var (name, loader) in sources.DayViewLoaders)
+            Console.WriteLine($"day view loader {name}: {loader.GetType().Name}");
+        foreach (var (name, fetcher) in sources.ActivityFetchers)
+            Console.WriteLine($"activity fetcher {name}: {fetcher.GetType().Name}");
+        foreach (var (name, create) in sources.AddTimelineViewModelFactories)
+            Console.WriteLine($"add-timeline wizard {name}: {create.Method.ReturnType.Name}");
     }
 
-    /// <summary>day &lt;timeline type&gt; &lt;date&gt; &lt;properties.json&gt;: the timeline's day view of that date.</summary>
+    /// <summary>day &lt;timeline type&gt; &lt;yyyy-MM-dd&gt; &lt;properties.json&gt;: the day view's activities.</summary>
     public static int Day(PluginHost host, string[] a)
     {
         var timeline = CreateTimeline(host, a[0], a[2]);
-        var from = DateTime.Parse(a[1]).Date + host.Resolve<GlobalAppSettings>().GetSnapshot(null, false).GetDayStartShift();
-        Exception error = null;
+        var from = ParseDate(a[1]).ToDayNumber().AsStartDateTime(DayStartShift(host));
         var done = new ManualResetEventSlim();
-        host.Resolve<SourceTypeRegistry>().DayViewLoaders[timeline.SourceTypeName].BeginLoad(
-            new Dictionary<Timeline, object> { [timeline] = null }, from, from.AddDays(1), (results, e) =>
+        Exception error = null;
+        Activity[] activities = null;
+        host.Resolve<SourceTypeRegistry>().DayViewLoaders[a[0]].BeginLoad(new Dictionary<Timeline, object> { [timeline] = null },
+            from, from.AddDays(1), (results, exception) =>
             {
-                error = e;
-                if (e == null) Print(results[timeline].Activities);
+                error = exception;
+                activities = results.TryGetValue(timeline, out var result) ? result?.Activities : null;
                 done.Set();
             });
-        if (!done.Wait(TimeSpan.FromMinutes(1))) error = new TimeoutException("the day view did not load");
-        if (error != null) Console.WriteLine($"error: {error.GetType().Name}: {error.Message}");
-        return error == null ? 0 : 1;
+        if (!done.Wait(TimeSpan.FromMinutes(2))) throw new TimeoutException("the day view did not load");
+        if (error != null)
+        {
+            Console.Error.WriteLine($"error: {error.GetBaseException().Message}");
+            return 1;
+        }
+
+        foreach (var activity in activities ?? Array.Empty<Activity>()) Print(activity);
+        return 0;
     }
 
-    /// <summary>
-    /// search &lt;from&gt; &lt;to&gt;: what the fetcher yields for the days from..to, of the timeline
-    /// --timeline (default: the plug-in's first timeline type) with the properties file --properties.
-    /// </summary>
-    public static int Search(PluginHost host, string[] a, Dictionary<string, List<string>> options)
+    /// <summary>search &lt;timeline type&gt; &lt;from yyyy-MM-dd&gt; &lt;to yyyy-MM-dd&gt; &lt;properties.json&gt;: what the fetcher yields.</summary>
+    public static int Search(PluginHost host, string[] a)
     {
-        var type = options.TryGetValue("timeline", out var types) ? types[0] : host.Resolve<TimelineRegistry>().TimelineTypes[0].Name;
-        var timeline = CreateTimeline(host, type, options.TryGetValue("properties", out var files) ? files[0] : null);
+        var timeline = CreateTimeline(host, a[0], a[3]);
+        var fetcher = host.Resolve<SourceTypeRegistry>().ActivityFetchers[a[0]];
         try
         {
-            Print(host.Resolve<SourceTypeRegistry>().ActivityFetchers[timeline.SourceTypeName]
-                .Enumerate(timeline, DateTime.Parse(a[0]).ToDayNumber(), DateTime.Parse(a[1]).ToDayNumber(), null, false));
-            return 0;
+            foreach (var activity in fetcher.Enumerate(timeline, ParseDate(a[1]).ToDayNumber(), ParseDate(a[2]).ToDayNumber(), "", false))
+                Print(activity);
         }
         catch (Exception e)
         {
-            Console.WriteLine($"error: {e.GetType().Name}: {e.Message}");
+            Console.Error.WriteLine($"error: {e.GetBaseException().Message}");
             return 1;
         }
+
+        return 0;
     }
 
-    /// <summary>
-    /// A timeline of the type, made by the plug-in's factory. A name of the properties file that is
-    /// a text member of the timeline (TimelineKey, DisplayName, ...) sets it; any other is a stored property.
-    /// </summary>
-    private static Timeline CreateTimeline(PluginHost host, string type, string propertiesFile)
+    private static Timeline CreateTimeline(PluginHost host, string timelineType, string propertiesFile)
     {
-        var timeline = host.Resolve<ITimelineFactory>().Create(type, type);
-        timeline.SourceTypeName = type;
-        if (propertiesFile == null) return timeline;
-        foreach (var property in JsonDocument.Parse(File.ReadAllText(propertiesFile)).RootElement.EnumerateObject())
+        var timeline = host.Resolve<TimelineRegistry>().Create(timelineType, timelineType);
+        using var properties = JsonDocument.Parse(File.ReadAllText(propertiesFile));
+        foreach (var property in properties.RootElement.EnumerateObject())
         {
-            var member = timeline.GetType().GetProperty(property.Name);
-            if (member?.PropertyType == typeof(string) && member.CanWrite) member.SetValue(timeline, property.Value.GetString());
-            else timeline.Properties[property.Name] = property.Value.Clone();
+            var value = property.Value;
+            // A text member of the timeline (TimelineKey, DisplayName, ...) is set; any other name is a stored property.
+            if (timeline.GetType().GetProperty(property.Name) is { CanWrite: true } member && member.PropertyType == typeof(string))
+            {
+                member.SetValue(timeline, value.GetString());
+                continue;
+            }
+
+            timeline.Properties[property.Name] = value.ValueKind switch
+            {
+                JsonValueKind.String => value.GetString(),
+                JsonValueKind.Number => value.TryGetInt64(out var number) ? number : value.GetDouble(),
+                JsonValueKind.True or JsonValueKind.False => value.GetBoolean(),
+                JsonValueKind.Null => null,
+                _ => value.Clone()
+            };
         }
 
         return timeline;
     }
 
-    private static void Print(IEnumerable<Activity> activities)
-    {
-        foreach (var activity in activities)
-            Console.WriteLine($"{activity.StartTime:yyyy-MM-dd HH:mm} {activity.EndTime:yyyy-MM-dd HH:mm} {activity.DisplayName} [{activity.Group?.DisplayName}]");
-    }
+    private static TimeSpan DayStartShift(PluginHost host) => host.Resolve<GlobalAppSettings>().GetSnapshot(null, false).GetDayStartShift();
+
+    private static DateTime ParseDate(string text) => DateTime.ParseExact(text, "yyyy-MM-dd", CultureInfo.InvariantCulture);
+
+    private static void Print(Activity activity) =>
+        Console.WriteLine($"{activity.StartTime:yyyy-MM-dd HH:mm} {activity.EndTime:yyyy-MM-dd HH:mm} {activity.DisplayName}" +
+                          $" | {activity.Group?.DisplayName}{(activity.IsActive ? "" : " (inactive)")}");
 }

@@ -257,12 +257,12 @@ namespace Finkit.ManicTime.Shared.Plugins.ServiceProviders.Manager
 {
     public class PluginSpec
     {
-        public string Name { get; set; }
     }
 
+    /// <summary>The plug-in's spec, that its timeline types name.</summary>
     public partial class PluginContext
     {
-        public PluginSpec Spec { get; set; }
+        public PluginSpec Spec { get; } = new();
     }
 }
 

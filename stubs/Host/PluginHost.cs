@@ -25,10 +25,7 @@ namespace Finkit.ManicTime.Client.Plugins
         public PluginHost(Assembly assembly, PluginContext context = null, GlobalAppSettings settings = null)
         {
             Assembly = assembly;
-            Type[] types;
-            try { types = assembly.GetTypes(); }
-            // WPF views don't load off Windows: the host goes on with the plug-in's other types.
-            catch (ReflectionTypeLoadException e) { types = e.Types.Where(t => t != null).ToArray(); }
+            var types = LoadableTypes(assembly);
             var services = new ServiceCollection();
             AddHostServices(services, assembly, context, settings);
 
@@ -61,17 +58,29 @@ namespace Finkit.ManicTime.Client.Plugins
         public IReadOnlyList<IDocumentRetreiver> DocumentRetreivers { get; }
         public IReadOnlyList<IApplicationStatusProvider> StatusProviders { get; }
 
+        /// <summary>A plug-in's types; those that need what this machine lacks (WPF) are left out.</summary>
+        private static Type[] LoadableTypes(Assembly assembly)
+        {
+            try
+            {
+                return assembly.GetTypes();
+            }
+            catch (ReflectionTypeLoadException e)
+            {
+                return e.Types.Where(t => t != null).ToArray();
+            }
+        }
+
         public T Resolve<T>() => _services.GetRequiredService<T>();
 
         private static void AddHostServices(IServiceCollection services, Assembly assembly, PluginContext context,
             GlobalAppSettings settings)
         {
             services.AddLogging();
+            CalendarHostServices.Add(services);
             var assemblyDir = Path.GetDirectoryName(assembly.Location);
             context ??= new PluginContext { AssemblyDir = assemblyDir, ContentDir = assemblyDir };
-            context.Spec ??= new PluginSpec { Name = assembly.GetName().Name };
             services.AddSingleton(context);
-            CalendarHostServices.Add(services);
             services.AddSingleton(settings ?? new GlobalAppSettings(assemblyDir));
         }
 
