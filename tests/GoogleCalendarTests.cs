@@ -19,14 +19,14 @@ namespace Plugins.Tests;
 /// <summary>The Google Calendar stand-in server, and the sign-ins the plug-in finds in its content folder.</summary>
 public sealed class GoogleCalendarFixture : IDisposable
 {
-    private readonly GoogleCalendarServer.CalendarServer _server =
-        new(Path.Combine(AppContext.BaseDirectory, "data", "google-calendar.json"));
+    private readonly CalendarServer.CalendarServer _server = CalendarServer.CalendarServer
+        .StartAsync(Path.Combine(AppContext.BaseDirectory, "data", "calendar", "calendar-server.json")).GetAwaiter().GetResult();
 
     public GoogleCalendarFixture()
     {
-        Environment.SetEnvironmentVariable(CalendarService.UrlSetting, _server.Url);
+        Environment.SetEnvironmentVariable(CalendarService.UrlSetting, _server.GoogleUrl);
         Host = new PluginHost(typeof(GoogleCalendarPlugin).Assembly);
-        var token = File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "data", "google-token.json"));
+        var token = File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "data", "calendar", "google-token.json"));
         SignIn("test-alice", token);
         SignIn("test-stranger", token.Replace("alice-token", "unknown-token"));
     }
@@ -39,7 +39,7 @@ public sealed class GoogleCalendarFixture : IDisposable
     public void Dispose()
     {
         Host.Dispose();
-        _server.Dispose();
+        _server.DisposeAsync().AsTask().GetAwaiter().GetResult();
     }
 }
 

@@ -1,5 +1,5 @@
 // Stand-in for the calendar web services that the calendar plug-ins call (Microsoft Graph's
-// calendar view, Exchange Web Services' FindItem), answering from a JSON data file on 127.0.0.1:
+// calendar view, Exchange Web Services' FindItem, Google Calendar v3), answering from a JSON data file on 127.0.0.1:
 // plain HTTP, and HTTPS with a self-signed certificate made at start.
 using System;
 using System.IO;
@@ -38,6 +38,7 @@ namespace CalendarServer
 
         public string GraphUrl => HttpUrl + "/v1.0";
         public string EwsUrl => HttpsUrl + "/EWS/Exchange.asmx";
+        public string GoogleUrl => HttpUrl + "/calendar/v3/";
 
         /// <summary>
         /// Starts on the given ports (0: any free one) and, when certFile is given, writes the HTTPS
@@ -60,6 +61,7 @@ namespace CalendarServer
             var app = builder.Build();
             Graph.Map(app, data);
             Ews.Map(app, data);
+            Google.Map(app, data);
             await app.StartAsync();
 
             var addresses = app.Services.GetRequiredService<IServer>().Features.Get<IServerAddressesFeature>()!.Addresses;

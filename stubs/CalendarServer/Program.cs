@@ -14,6 +14,7 @@ await using var server = await CalendarServer.CalendarServer.StartAsync(args[0],
     int.Parse(Option("--http-port") ?? "0"), int.Parse(Option("--https-port") ?? "0"), Option("--cert-file"));
 Console.WriteLine($"graph {server.GraphUrl}");
 Console.WriteLine($"ews {server.EwsUrl}");
+Console.WriteLine($"google {server.GoogleUrl}");
 Console.Out.Flush();
 await server.WaitForShutdownAsync();
 return 0;
