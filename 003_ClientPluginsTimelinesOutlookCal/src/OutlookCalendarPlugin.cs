@@ -1,3 +1,7 @@
+using System;
+using ClientPlugins.Timelines.OutlookCalendar.Wizard;
+using Finkit.ManicTime.Client.ActivityTimelines;
+using Finkit.ManicTime.Client.Views.DayView.ViewModels;
 using Finkit.ManicTime.Plugins;
 using Finkit.ManicTime.Plugins.Activities;
 using Finkit.ManicTime.Plugins.Timelines;
@@ -18,6 +22,22 @@ public class OutlookCalendarPlugin
     /// </summary>
     public const string SourceTypeName = "ManicTime/OutlookCalendar";
     public const string TimelineTypeName = "ManicTime/OutlookCalendar";
+
+    public OutlookCalendarPlugin(ITimelineTypeRegistry timelineTypeRegistry,
+        ITimelineTypeRepository typeRepository,
+        ISourceTypeRegistry sourceTypeRegistry,
+        OutlookCalendarDayViewLoader loader,
+        OutlookCalendarActivityFetcher activityFetcher,
+        Func<AddOutlookCalendarSourceTimelineViewModel> createAddOutlookCalendarSourceTimelineViewModel)
+    {
+        // The type is looked up when a timeline is made: it is registered by the method below.
+        timelineTypeRegistry.RegisterTimelineFactory(TimelineTypeName,
+            () => new OutlookCalendarTimeline(typeRepository.Get<OutlookCalendarTimeline>(TimelineTypeName),
+                TimelineTypeName, TimelineTypeName, t => t.TimelineType.GetDefaultDisplayName()));
+        sourceTypeRegistry.RegisterDayViewLoader(SourceTypeName, loader);
+        sourceTypeRegistry.RegisterActivityFetcher(SourceTypeName, activityFetcher);
+        sourceTypeRegistry.RegisterAddTimelineViewModelFactory(SourceTypeName, createAddOutlookCalendarSourceTimelineViewModel);
+    }
 
     /// <summary>
     /// The timeline type must be registered before the loader below can fetch it by

@@ -15,5 +15,7 @@ public class OutlookCalendarPluginServiceConfigurator : IServiceConfigurator
     {
         services.AddSingleton<OutlookCalendarDayViewLoader>();
         services.AddSingleton<OutlookCalendarActivityFetcher>();
+        // Transient so each add-timeline wizard gets a fresh view model.
+        services.AddTransient<Wizard.AddOutlookCalendarSourceTimelineViewModel>();
     }
 }

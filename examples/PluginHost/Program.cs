@@ -13,6 +13,7 @@ if (args.Length < 2)
 {
     Console.Error.WriteLine("usage: PluginHost <assembly> [--option value]... <command> [arguments]");
     Console.Error.WriteLine("  document <process> <title> <pid> <major> <hwnd> <polls>");
+    Console.Error.WriteLine("  registered | day <timeline type> <date> <properties.json> | search <from> <to>");
     return 2;
 }
 
@@ -35,6 +36,12 @@ switch (rest.FirstOrDefault())
     case "document":
         Document(rest.Skip(1).ToArray());
         return 0;
+    case "registered":
+        return CalendarCommands.Registered(host);
+    case "day":
+        return CalendarCommands.Day(host, rest.Skip(1).ToArray());
+    case "search":
+        return CalendarCommands.Search(host, rest.Skip(1).ToArray(), options);
     default:
         Console.Error.WriteLine($"unknown command: {rest.FirstOrDefault()}");
         return 2;

@@ -22,7 +22,10 @@ namespace Finkit.ManicTime.Client.Plugins
         public PluginHost(Assembly assembly)
         {
             Assembly = assembly;
-            var types = assembly.GetTypes();
+            Type[] types;
+            try { types = assembly.GetTypes(); }
+            // WPF views don't load off Windows: the host goes on with the plug-in's other types.
+            catch (ReflectionTypeLoadException e) { types = e.Types.Where(t => t != null).ToArray(); }
             var services = new ServiceCollection();
             AddHostServices(services);
             services.AddSingleton(new PluginContext(assembly));
@@ -43,6 +46,7 @@ namespace Finkit.ManicTime.Client.Plugins
                 .Where(m => m.GetCustomAttribute<PluginAttribute>() != null)
                 .Select(m => m.Invoke(null, m.GetParameters().Select(p => _services.GetRequiredService(p.ParameterType)).ToArray()))
                 .Where(r => r != null)
+                .Select(AddResult)
                 .ToList();
 
             DocumentRetreivers = Find<IDocumentRetreiver, DocumentRetreiverAttribute>(types);
@@ -57,6 +61,14 @@ namespace Finkit.ManicTime.Client.Plugins
         public IReadOnlyList<IApplicationStatusProvider> StatusProviders { get; }
 
         public T Resolve<T>() => _services.GetRequiredService<T>();
+
+        /// <summary>A timeline type that a [Plugin] method returns is registered before the next method runs.</summary>
+        private object AddResult(object result)
+        {
+            if (result is Finkit.ManicTime.Plugins.Timelines.TimelineType type)
+                _services.GetRequiredService<Finkit.ManicTime.Client.ActivityTimelines.ITimelineTypeRegistry>().RegisterTimeline(type);
+            return result;
+        }
 
         private static void AddHostServices(IServiceCollection services)
         {

@@ -196,8 +196,8 @@ namespace ClientPlugins.Timelines.OutlookCalendar.Wizard
                 OutlookCalendarTimeline newTimeline;
                 if (State.EditedTimeline == null)
                 {
-                    newTimeline = (OutlookCalendarTimeline)timelineFactory.Create("Outlook", "Outlook");
-                    newTimeline.SourceTypeName = "Outlook";
+                    newTimeline = (OutlookCalendarTimeline)timelineFactory.Create(OutlookCalendarPlugin.TimelineTypeName, OutlookCalendarPlugin.TimelineTypeName);
+                    newTimeline.SourceTypeName = OutlookCalendarPlugin.SourceTypeName;
                 }
                 else
                 {
