@@ -45,6 +45,7 @@ namespace Finkit.ManicTime.Client.Plugins
                 .Where(m => m.GetCustomAttribute<PluginAttribute>() != null)
                 .Select(m => m.Invoke(null, m.GetParameters().Select(p => _services.GetRequiredService(p.ParameterType)).ToArray()))
                 .Where(r => r != null)
+                .Select(AddResult)
                 .ToList();
 
             DocumentRetreivers = Find<IDocumentRetreiver, DocumentRetreiverAttribute>(types);
@@ -72,6 +73,14 @@ namespace Finkit.ManicTime.Client.Plugins
         }
 
         public T Resolve<T>() => _services.GetRequiredService<T>();
+
+        /// <summary>A timeline type that a [Plugin] method returns is registered before the next method runs.</summary>
+        private object AddResult(object result)
+        {
+            if (result is Finkit.ManicTime.Plugins.Timelines.TimelineType type)
+                _services.GetRequiredService<Finkit.ManicTime.Client.ActivityTimelines.ITimelineTypeRegistry>().RegisterTimeline(type);
+            return result;
+        }
 
         private static void AddHostServices(IServiceCollection services, Assembly assembly, PluginContext context,
             GlobalAppSettings settings)
