@@ -24,7 +24,6 @@ namespace Finkit.ManicTime.Client.Plugins
         /// <summary>Loads the plug-in; its context and the settings default to its assembly's folder.</summary>
         public PluginHost(Assembly assembly, PluginContext context = null, GlobalAppSettings settings = null)
         {
-            Assembly = assembly;
             var types = LoadableTypes(assembly);
             var services = new ServiceCollection();
             AddHostServices(services, assembly, context, settings);
@@ -52,8 +51,6 @@ namespace Finkit.ManicTime.Client.Plugins
             StatusProviders = Find<IApplicationStatusProvider, ApplicationStatusProviderAttribute>(types);
         }
 
-        public Assembly Assembly { get; }
-        public IServiceProvider Services => _services;
         public IReadOnlyList<object> Plugins { get; }
         public IReadOnlyList<object> PluginResults { get; }
         public IReadOnlyList<IDocumentRetreiver> DocumentRetreivers { get; }
