@@ -19,6 +19,7 @@ public class CustomTitleTests : IDisposable
     private readonly string _root = Path.Combine(Path.GetTempPath(), "CustomTitleTests-" + Guid.NewGuid().ToString("N"));
     private readonly string _jumpList = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData),
         "Microsoft", "Windows", "Recent", "AutomaticDestinations", Guid.NewGuid().ToString("N") + ".automaticDestinations-ms");
+    private readonly List<string> _madeDirs = new();
     private readonly List<PluginHost> _hosts = new();
     private GlobalAppSettings _settings;
 
@@ -39,7 +40,8 @@ public class CustomTitleTests : IDisposable
     {
         _hosts.ForEach(x => x.Dispose());
         Directory.Delete(_root, true);
-        File.Delete(_jumpList);
+        if (File.Exists(_jumpList)) File.Delete(_jumpList);
+        _madeDirs.ForEach(x => Directory.Delete(x));
     }
 
     private IDocumentRetreiver Start(bool? jumpList = null)
@@ -56,8 +58,13 @@ public class CustomTitleTests : IDisposable
     private static ApplicationInfo Window(string process, string title, int handle = 1) =>
         new() { ProcessName = process, WindowTitle = title, ProcessId = Environment.ProcessId, WindowHandle = handle };
 
-    private void WriteJumpList(params string[] recentFiles) =>
+    private void WriteJumpList(params string[] recentFiles)
+    {
+        for (var dir = Path.GetDirectoryName(_jumpList); !Directory.Exists(dir); dir = Path.GetDirectoryName(dir))
+            _madeDirs.Add(dir);
+        Directory.CreateDirectory(Path.GetDirectoryName(_jumpList)!);
         File.WriteAllLines(_jumpList, recentFiles.Prepend(Process.GetCurrentProcess().MainModule!.FileName));
+    }
 
     [Fact]
     public void RulesFilesGiveDocumentsFromTitles()
