@@ -17,7 +17,8 @@ public class CustomTitleTests : IDisposable
 {
     private static readonly string Data = Path.Combine(AppContext.BaseDirectory, "data");
     private readonly string _root = Path.Combine(Path.GetTempPath(), "CustomTitleTests-" + Guid.NewGuid().ToString("N"));
-    private readonly string _jumpList = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData),
+    private readonly string _jumpList = Path.Combine(
+        Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData, Environment.SpecialFolderOption.DoNotVerify),
         "Microsoft", "Windows", "Recent", "AutomaticDestinations", Guid.NewGuid().ToString("N") + ".automaticDestinations-ms");
     private readonly List<string> _madeDirs = new();
     private readonly List<PluginHost> _hosts = new();
