@@ -46,8 +46,7 @@ namespace CalendarServer
 
         private static JsonNode Account(HttpRequest request, JsonNode google)
         {
-            var header = request.Headers.Authorization.ToString();
-            var token = header.StartsWith("Bearer ", StringComparison.Ordinal) ? header["Bearer ".Length..] : null;
+            var token = CalendarServer.BearerToken(request);
             return google?["accounts"]!.AsArray().FirstOrDefault(a => a!["tokens"]!.AsArray().Any(t => (string)t == token));
         }
 

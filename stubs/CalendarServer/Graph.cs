@@ -16,9 +16,9 @@ namespace CalendarServer
         {
             app.MapGet("/v1.0/me/calendar/calendarView", (HttpRequest request) =>
             {
-                var header = request.Headers.Authorization.ToString();
-                var account = header.StartsWith("Bearer ", StringComparison.Ordinal)
-                    ? data["graph"]?.AsArray().FirstOrDefault(a => (string)a["token"] == header["Bearer ".Length..])
+                var token = CalendarServer.BearerToken(request);
+                var account = token != null
+                    ? data["graph"]?.AsArray().FirstOrDefault(a => (string)a["token"] == token)
                     : null;
                 if (account == null)
                     return Error(StatusCodes.Status401Unauthorized, "InvalidAuthenticationToken", "Access token is empty or invalid.");
