@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Text.Json.Nodes;
 using System.Threading;
 using System.Threading.Tasks;
 using ClientPlugins.Timelines.ExchangeCalendar;
@@ -18,10 +17,7 @@ using Xunit;
 
 namespace Plugins.Tests;
 
-/// <summary>
-/// The calendar stand-in on free ports, answering from tests/data/calendar/calendar-server.json
-/// and, for the search (which asks for the current day), entries of today and yesterday.
-/// </summary>
+/// <summary>The calendar stand-in on free ports, answering from tests/data/calendar/calendar-server.json.</summary>
 public sealed class CalendarServerFixture : IAsyncLifetime
 {
     public string Folder { get; } = Directory.CreateTempSubdirectory("calendar-").FullName;
@@ -30,22 +26,8 @@ public sealed class CalendarServerFixture : IAsyncLifetime
 
     public async Task InitializeAsync()
     {
-        var data = JsonNode.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "data", "calendar", "calendar-server.json")))!;
-        var today = DateTime.Today;
-        string Utc(DateTime local) => local.ToUniversalTime().ToString("yyyy-MM-ddTHH:mm:ssZ");
-        JsonNode Graph(string id, DateTime start, DateTime end) => JsonNode.Parse(
-            $$"""{ "id": "{{id}}", "subject": "{{id}}", "isAllDay": false, "start": { "dateTime": "{{Utc(start)}}" }, "end": { "dateTime": "{{Utc(end)}}" }, "location": { "displayName": "" } }""");
-        JsonNode Ews(string id, DateTime start, DateTime end) => JsonNode.Parse(
-            $$"""{ "id": "{{id}}", "subject": "{{id}}", "start": "{{Utc(start)}}", "end": "{{Utc(end)}}", "isAllDay": false }""");
-        var events = data["graph"]![0]!["events"]!.AsArray();
-        events.Add(Graph("Long today", today.AddHours(9), today.AddHours(12)));
-        events.Add(Graph("Short today", today.AddHours(10), today.AddHours(11)));
-        events.Add(Graph("Yesterday", today.AddHours(-14), today.AddHours(-13)));
-        data["ews"]![0]!["items"]!.AsArray().Add(Ews("Legacy today", today.AddHours(14), today.AddHours(15)));
-        var dataFile = Path.Combine(Folder, "data.json");
-        File.WriteAllText(dataFile, data.ToJsonString());
-
-        Server = await CalendarServer.CalendarServer.StartAsync(dataFile, certFile: CertFile);
+        Server = await CalendarServer.CalendarServer.StartAsync(
+            Path.Combine(AppContext.BaseDirectory, "data", "calendar", "calendar-server.json"), certFile: CertFile);
         Environment.SetEnvironmentVariable("MICROSOFT_GRAPH_URL", Server.GraphUrl);
     }
 
@@ -141,12 +123,14 @@ public class ExchangeCalendarTests : IClassFixture<CalendarServerFixture>
     }
 
     [Fact]
-    public void Office365SearchYieldsTheCurrentDaysEntriesByEndTime()
+    public void Office365SearchYieldsEachDayOfTheRangeByEndTime()
     {
         var fetcher = _host.Resolve<SourceTypeRegistry>().ActivityFetchers[Type];
-        var found = fetcher.Enumerate(Timeline(), Day.AddDays(-1).ToDayNumber(), Day.AddDays(2).ToDayNumber(), "", false);
+        var found = fetcher.Enumerate(Timeline(), Day.ToDayNumber(), Day.AddDays(1).ToDayNumber(), "", false).ToArray();
 
-        Assert.Equal(new[] { "Short today", "Long today" }, found.Select(a => a.DisplayName));
+        Assert.Equal(new[] { "Night deploy", "Standup (Room 1) [ Work, Team ]", "Release day", "Planning" }, found.Select(a => a.DisplayName));
+        Assert.Equal((Local("2024-05-15T13:00:00Z"), Local("2024-05-15T14:00:00Z")), (found[3].StartTime, found[3].EndTime));
+        Assert.Empty(fetcher.Enumerate(Timeline(), Day.AddDays(1).ToDayNumber(), Day.ToDayNumber(), "", false));
     }
 
     [Fact]
@@ -172,9 +156,12 @@ public class ExchangeCalendarTests : IClassFixture<CalendarServerFixture>
             $"{Local("2024-05-14T10:00:00Z"):yyyy-MM-dd HH:mm} {Local("2024-05-14T11:00:00Z"):yyyy-MM-dd HH:mm} Review (Room 2) [ Work ] | Exchange"
         }, day.Output.Split('\n', StringSplitOptions.RemoveEmptyEntries));
 
+        // "Late call" of the day before shows once, on its own day, with its own times.
         var search = RunExample(Assembly, "search", Type, "2024-05-13", "2024-05-16", Data("legacy-timeline.json"));
         Assert.Equal(0, search.ExitCode);
-        Assert.EndsWith(" Legacy today | Exchange", search.Output.Trim());
+        Assert.Equal(new[] { "Late call", "Review (Room 2) [ Work ]", "Holiday", "Retro" },
+            search.Output.Split('\n', StringSplitOptions.RemoveEmptyEntries).Select(l => l[34..l.IndexOf(" |")]));
+        Assert.StartsWith($"{Local("2024-05-13T22:00:00Z"):yyyy-MM-dd HH:mm} {Local("2024-05-13T23:00:00Z"):yyyy-MM-dd HH:mm} ", search.Output);
     }
 
     [Fact]

@@ -1,4 +1,4 @@
-using Finkit.ManicTime.Common;
+using System.Collections.Generic;
 using Finkit.ManicTime.Plugins.Activities;
 using Finkit.ManicTime.Plugins.Groups;
 using Finkit.ManicTime.Plugins.Timelines;
@@ -9,8 +9,11 @@ namespace ClientPlugins.Timelines.ExchangeCalendar;
 
 public partial class ExchangeCalendarActivityFetcher
 {
-    /// <summary>The timeline's entries of the current day (from its shifted start to the next).</summary>
-    private Activity[] GetActivitiesFromOffice365Api(Timeline timeline)
+    /// <summary>
+    /// The timeline's entries of each day from startDate to endDate, both included, each day from its
+    /// shifted start to the next day's shifted start; nothing when startDate is after endDate.
+    /// </summary>
+    private Activity[] GetActivitiesFromOffice365Api(Timeline timeline, int startDate, int endDate)
     {
         var calendarTimeline = (ExchangeCalendarTimeline)timeline;
         if (calendarTimeline.AccessToken != null)
@@ -19,10 +22,16 @@ public partial class ExchangeCalendarActivityFetcher
         }
 
         var dayStartShift = _globalAppSettings.GetSnapshot(null, false).GetDayStartShift();
-        var from = Clock.Now().AsStartDate(dayStartShift);
-        return ExchangeCalendarImporter.GetEvents(calendarTimeline,
-            () => _timelineEntityFactory.Create<Group>(timeline),
-            () => _timelineEntityFactory.Create<Activity>(timeline),
-            from, from.AddDays(1), _office365CalenderService, _IPE.Decrypt, dayStartShift);
+        var activities = new List<Activity>();
+        for (var date = startDate; date <= endDate; date++)
+        {
+            activities.AddRange(ExchangeCalendarImporter.GetEvents(calendarTimeline,
+                () => _timelineEntityFactory.Create<Group>(timeline),
+                () => _timelineEntityFactory.Create<Activity>(timeline),
+                date.AsStartDateTime(dayStartShift), (date + 1).AsStartDateTime(dayStartShift),
+                _office365CalenderService, _IPE.Decrypt, dayStartShift));
+        }
+
+        return activities.ToArray();
     }
 }

@@ -30,9 +30,8 @@ public partial class ExchangeCalendarActivityFetcher : IActivityFetcher
 
 	public IEnumerable<Activity> Enumerate(Timeline timeline, int startDate, int endDate, string query, bool matchAdditionalData)
 	{
-		// Only the timeline is passed on, so startDate, endDate, query and matchAdditionalData do
-		// not narrow what the calendar service returns.
-		var activities = GetActivitiesFromOffice365Api(timeline);
+		// query and matchAdditionalData do not narrow what the calendar service returns.
+		var activities = GetActivitiesFromOffice365Api(timeline, startDate, endDate);
 
 		// Activities are yielded in ascending end time whatever order the service returns them in;
 		// the sort runs on first enumeration, not on the call.

@@ -120,8 +120,8 @@ public static class ExchangeCalendarImporter
 
 
     /// <summary>
-    /// Same mapping for the legacy Exchange items; no from..to check is made here, so an entry
-    /// outside the range yields start later than end after clipping.
+    /// Same mapping for the legacy Exchange items; timed entries wholly outside from..to are
+    /// skipped, as above.
     /// </summary>
     private static Activity[] GetEvents(Func<Activity> getNewActivity,
         Func<Group> getNewGroup,
@@ -144,6 +144,12 @@ public static class ExchangeCalendarImporter
             // we shift only whole day events
             if (calendarItem.IsAllDayEvent
                 && from.GetShiftedTime(dayStartShift) != calendarItem.Start.ToLocalTime())
+            {
+                continue;
+            }
+
+            if (!calendarItem.IsAllDayEvent
+                && (calendarItem.Start.ToLocalTime() > to || calendarItem.End.ToLocalTime() < from))
             {
                 continue;
             }
