@@ -90,12 +90,14 @@ public class GoogleCalendarTests : IClassFixture<GoogleCalendarFixture>
 
         Assert.Null(error);
         // Not the all-day "Offsite", nor "Early flight" and "Late call" across the day's bounds,
-        // nor the unchosen Holidays calendar.
+        // nor the unchosen Holidays calendar; "Midnight deploy" and "Night shift" touch them.
         Assert.Equal(new[]
         {
             "03-02 09:00-09:15 Standup (Room 2) [Work]",
             "03-02 14:00-15:00 Review [Work]",
-            "03-02 17:30-18:00 Dentist (Main St) [Home]"
+            "03-02 17:30-18:00 Dentist (Main St) [Home]",
+            "03-02 00:00-01:00 Midnight deploy [Home]",
+            "03-02 23:00-00:00 Night shift [Home]"
         }, result.Activities.Select(Line));
         var standup = result.Activities[0];
         Assert.Equal("daily", standup.AdditionalData);
@@ -114,9 +116,11 @@ public class GoogleCalendarTests : IClassFixture<GoogleCalendarFixture>
         {
             "03-04 07:00-08:00 Gym [Home]",
             "03-03 10:00-11:00 Planning [Work]",
+            "03-02 23:00-00:00 Night shift [Home]",
             "03-02 17:30-18:00 Dentist (Main St) [Home]",
             "03-02 14:00-15:00 Review [Work]",
-            "03-02 09:00-09:15 Standup (Room 2) [Work]"
+            "03-02 09:00-09:15 Standup (Room 2) [Work]",
+            "03-02 00:00-01:00 Midnight deploy [Home]"
         }, activities.Select(Line));
     }
 

@@ -74,9 +74,9 @@ namespace ClientPlugins.Timelines.GoogleCalendar
                     return activity;
                 });
 
-                // Both bounds are strict, so an event that starts exactly at the shifted from, or
-                // ends exactly at the shifted to, is excluded.
-                bool InRangeWithDST(CalendarEvent calendarEvent) => calendarEvent.StartTime.FromUnshiftedDateTime() > from.AsStartDate(dayStartShift) && calendarEvent.EndTime.FromUnshiftedDateTime() < to.AsStartDate(dayStartShift);
+                // Both bounds are inclusive, so an event that starts exactly at the shifted from, or
+                // ends exactly at the shifted to, is kept.
+                bool InRangeWithDST(CalendarEvent calendarEvent) => calendarEvent.StartTime.FromUnshiftedDateTime() >= from.AsStartDate(dayStartShift) && calendarEvent.EndTime.FromUnshiftedDateTime() <= to.AsStartDate(dayStartShift);
             }
         }
     }
