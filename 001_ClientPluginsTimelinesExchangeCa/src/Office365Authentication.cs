@@ -85,6 +85,7 @@ public class Office365Authentication
         catch (System.Exception ex)
         {
             ApplicationLog.WriteError(ex);
+            throw;
         }
     }
 

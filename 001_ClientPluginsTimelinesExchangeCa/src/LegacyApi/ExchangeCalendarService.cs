@@ -27,7 +27,7 @@ public class ExchangeCalendarService
 
         EndpointAddress endPointPoint = new EndpointAddress(endPointUri);
 
-        Exchange365WS.ExchangeServicePortTypeClient service = new Exchange365WS.ExchangeServicePortTypeClient(binding, endPointPoint);
+        using Exchange365WS.ExchangeServicePortTypeClient service = new Exchange365WS.ExchangeServicePortTypeClient(binding, endPointPoint);
 
         service.ClientCredentials.UserName.UserName = username;
         service.ClientCredentials.UserName.Password = password;
