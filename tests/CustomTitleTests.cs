@@ -124,6 +124,14 @@ public class CustomTitleTests : IDisposable
         for (var i = 0; i < 50 && name != "Edited: todo.txt"; i++, Thread.Sleep(100))
             name = retriever.GetDocument(window).DocumentName;
         Assert.Equal("Edited: todo.txt", name);
+
+        // An editor that saves by renaming a temporary file onto the rules file.
+        var saved = Path.Combine(ContentDir, "rules.tmp");
+        File.WriteAllText(saved, "notepad.exe;^(.*) - Notepad$;;Saved: $1");
+        File.Move(saved, LocalRules, true);
+        for (var i = 0; i < 50 && name != "Saved: todo.txt"; i++, Thread.Sleep(100))
+            name = retriever.GetDocument(window).DocumentName;
+        Assert.Equal("Saved: todo.txt", name);
     }
 
     [Fact]

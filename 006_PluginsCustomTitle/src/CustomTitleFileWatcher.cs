@@ -133,10 +133,12 @@ namespace Plugins.CustomTitle
         private void FileSystemEventHandler_Invoked(object sender, RenamedEventArgs e)
         {
             // Fires when the settings folder is renamed away from or back to its path while the
-            // file exists under the new name, or when the settings file itself is renamed away.
+            // file exists under the new name, or when the settings file itself is renamed away or
+            // another file is renamed onto it.
             if (string.Compare(e.OldFullPath, _DirectoryPath, StringComparison.OrdinalIgnoreCase) == 0 && File.Exists(Path.Combine(e.FullPath, _FileName)) ||
                 string.Compare(e.FullPath, _DirectoryPath, StringComparison.OrdinalIgnoreCase) == 0 && File.Exists(Path.Combine(e.FullPath, _FileName)) ||
-                string.Compare(e.OldFullPath, _FileNamePath, StringComparison.OrdinalIgnoreCase) == 0
+                string.Compare(e.OldFullPath, _FileNamePath, StringComparison.OrdinalIgnoreCase) == 0 ||
+                string.Compare(e.FullPath, _FileNamePath, StringComparison.OrdinalIgnoreCase) == 0
                 )
             {
                 FileOrDirectoryChanged();

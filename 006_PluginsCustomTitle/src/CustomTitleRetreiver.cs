@@ -273,11 +273,11 @@ namespace Plugins.CustomTitle
                         rulesText = File.ReadAllText(path, Encoding.UTF8);
                 });
 
-                // Lines are split on Environment.NewLine, and empty lines are dropped. Lines
+                // Lines are split on CR+LF or LF, and empty lines are dropped. Lines
                 // starting with "#" are comments. Requiring a ';' past index 0 guarantees a
                 // non-empty process name and a second field for x[1].
                 return rulesText
-                    .Split(new[] {Environment.NewLine}, StringSplitOptions.RemoveEmptyEntries)
+                    .Split(new[] {"\r\n", "\n"}, StringSplitOptions.RemoveEmptyEntries)
                     .Where(x => !x.StartsWith("#") && x.IndexOfAny(new[] {';'}) > 0)
                     .Select(x => x.Split(';', StringSplitOptions.None))
                     .Select(x => new RuleEntry
