@@ -91,7 +91,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar
                 var groups = new OutlookGroups();
                 // Categories are read only from this folder, so every selected calendar shares one
                 // set of category groups.
-                object mapiFolder = InvokeMethod(outlookInstance, "GetDefaultFolder", (BindingFlags)Constants.GetInt(71), LocalizedStrings.GetString(36124));
+                object mapiFolder = InvokeMethod(mapiNamespace, "GetDefaultFolder", (BindingFlags)Constants.GetInt(71), LocalizedStrings.GetString(36124));
 
                 // A COMException here is swallowed, and grouping then uses only each calendar's
                 // default group. Other exception types, including an unmapped colour, still
@@ -108,6 +108,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar
                         group.DisplayKey = group.DisplayName;
                         group.SourceId = group.DisplayName;
                         groups.Add(group);
+                        Marshal.ReleaseComObject(colorCategory);
                     }
 
                     Marshal.ReleaseComObject(defaultFolderColorCategories);
@@ -124,9 +125,8 @@ namespace ClientPlugins.Timelines.OutlookCalendar
 
                     if (outlookCalendar.OutlookCalendarId == null)
                     {
-                        // A null calendar id means the default calendar. The call is made on the
-                        // folder from the earlier GetDefaultFolder call, not on the namespace.
-                        mapiFolderToUse = InvokeMethod(mapiFolder, "GetDefaultFolder", (BindingFlags)Constants.GetInt(71), 9); // 9 == OlDefaultFolders.olFolderCalendar
+                        // A null calendar id means the default calendar, looked up on the namespace.
+                        mapiFolderToUse = InvokeMethod(mapiNamespace, "GetDefaultFolder", (BindingFlags)Constants.GetInt(71), 9); // 9 == OlDefaultFolders.olFolderCalendar
                     }
                     else
                     {
@@ -264,6 +264,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar
                         item = InvokeMethod(folderItemsFiltered, "GetNext", (BindingFlags)Constants.GetInt(71));
                     }
 
+                    Marshal.ReleaseComObject(folderItemsFiltered);
                     Marshal.ReleaseComObject(folderItems);
                     Marshal.ReleaseComObject(mapiFolderToUse);
                 }
