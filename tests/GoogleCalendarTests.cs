@@ -4,9 +4,11 @@ using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using ClientPlugins.Timelines.GoogleCalendar;
+using ClientPlugins.Timelines.GoogleCalendar.Wizard;
 using Finkit.ManicTime.Client.Main.Plugins;
 using Finkit.ManicTime.Client.Plugins;
 using Finkit.ManicTime.Client.Plugins.Servers;
+using Finkit.ManicTime.Client.Views;
 using Finkit.ManicTime.Client.Views.DayView;
 using Finkit.ManicTime.Common;
 using Finkit.ManicTime.Plugins.Activities;
@@ -131,5 +133,20 @@ public class GoogleCalendarTests : IClassFixture<GoogleCalendarFixture>
 
         Assert.Null(result);
         Assert.Contains("Unauthorized", error.InnerException.Message);
+    }
+
+    [Fact]
+    public async Task EditingATimelineWhoseSignInTheServiceRefusesShowsTheError()
+    {
+        var page = (AddGoogleCalendarTimelineViewModel)_sources.AddTimelineViewModelFactories[GoogleCalendarPlugin.SourceTypeName]();
+        page.State = new TimelineEditorWizardState { EditedTimeline = Timeline("test-stranger") };
+        var shown = new TaskCompletionSource();
+        page.PropertyChanged += (_, e) => { if (e.PropertyName == "ConnectionStatus") shown.TrySetResult(); };
+
+        page.OnViewLoaded(false);
+        await shown.Task.WaitAsync(TimeSpan.FromSeconds(30));
+
+        Assert.Contains("Unauthorized", page.Error.Message);
+        Assert.False(page.ConnectionSuccessful);
     }
 }

@@ -187,7 +187,14 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
 			if (this.State.EditedTimeline != null)
 			{
 				this.Title = string.IsNullOrEmpty(this.State.EditedTimeline.DisplayName) ? Translation.Current[GoogleCalendarTimelineStrings.DefaultTimelineTitle] : this.State.EditedTimeline.DisplayName;
-				await this.RefreshCalendarList();
+				try
+				{
+					await this.RefreshCalendarList();
+				}
+				catch (Exception ex)
+				{
+					this.Error = ex;
+				}
 			}
 
 			// An edited timeline keeps its stored account key, so signing in again is disabled.
@@ -196,6 +203,8 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
 
 		private async void OnAuthorize()
 		{
+			// A new sign-in clears the error of the previous one.
+			this.Error = null;
 			try
 			{
 				this.IsRefreshing = true;
@@ -300,11 +309,11 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
 			calendarTimeline.DisplayName = !string.IsNullOrEmpty(this.Title) ? this.Title : Translation.Current[GoogleCalendarTimelineStrings.DefaultTimelineTitle];
 			// Events are fetched again every 5 minutes.
 			calendarTimeline.UpdateInterval = TimeSpan.FromMinutes(5);
-			// At least one calendar must be ticked; otherwise the error is shown and the page
-			// stays open.
-			if (!this.CalendarList.Where(s => s.IsChecked).Any())
+			// At least one calendar must be ticked (none is when the list could not be fetched);
+			// otherwise the error is shown and the page stays open.
+			if (this.CalendarList == null || !this.CalendarList.Where(s => s.IsChecked).Any())
 			{
-				this.Error = new ArgumentException(GoogleCalendarTimelineStrings.ChooseCalendar);
+				this.Error = new ArgumentException(Translation.Current[GoogleCalendarTimelineStrings.ChooseCalendar]);
 				this.ConnectionStatusVisible = true;
 				return false;
 			}
