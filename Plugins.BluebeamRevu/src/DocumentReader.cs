@@ -39,11 +39,11 @@ internal static class DocumentReader
         // The stored value is read as DateTime ticks.
         var dateTime = new DateTime( reader.ReadInt64() );
 
-        var s1 = reader.ReadInt32();
+        var index = reader.ReadInt32();
         var version = reader.ReadString();
 
-        var sx = reader.ReadString().Trim(); // Description
+        var description = reader.ReadString().Trim();
 
-        return new DocumentRecord( fileFolder, fileName, dateTime, s1, version, sx );
+        return new DocumentRecord( fileFolder, fileName, dateTime, index, version, description );
     }
 }

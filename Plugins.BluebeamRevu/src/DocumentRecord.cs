@@ -30,6 +30,6 @@ class DocumentRecord
         _lastWriteTime = lastWriteTime;
         _index = index;
         _title = title;
-            _description = description;
+        _description = description;
     }
 }

@@ -147,13 +147,11 @@ namespace Plugins.BluebeamRevu
         {
             try
             {
+                using ( var oFileStream = oFile.OpenRead() )
                 {
-                    using ( var oFileStream = oFile.OpenRead() )
+                    using ( var oReader = new BinaryReader( oFileStream ) )
                     {
-                        using ( var oReader = new BinaryReader( oFileStream ) )
-                        {
-                            return DocumentReader.ReadAll( oReader );
-                        }
+                        return DocumentReader.ReadAll( oReader );
                     }
                 }
             }
