@@ -65,7 +65,7 @@ namespace Plugins.Brave
         {
             if (!b.ao(processName))
                 return false;
-            return majorVersion.GetValueOrDefault() >= g.bp(8) && majorVersion.HasValue;
+            return majorVersion >= g.bp(8);
         }
 
         bool IsRussianClient(nint windowHandle)

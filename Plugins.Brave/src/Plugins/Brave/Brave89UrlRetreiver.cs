@@ -44,9 +44,9 @@ namespace Plugins.Brave
         {
             if (!b.ao(processName))
                 return false;
-            if (!(majorVersion.GetValueOrDefault() >= g.bp(13) && majorVersion.HasValue))
+            if (!(majorVersion >= g.bp(13)))
                 return false;
-            return majorVersion.GetValueOrDefault() < g.bp(14) && majorVersion.HasValue;
+            return majorVersion < g.bp(14);
         }
     }
 }

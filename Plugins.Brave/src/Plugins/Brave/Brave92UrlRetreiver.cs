@@ -43,7 +43,7 @@ namespace Plugins.Brave
         {
             if (!b.ao(processName))
                 return false;
-            return majorVersion.GetValueOrDefault() >= g.bp(14) && majorVersion.HasValue;
+            return majorVersion >= g.bp(14);
         }
     }
 }
