@@ -11,10 +11,10 @@ namespace Plugins.CustomTitle
         private EventHandler _Changed;
         private FileSystemWatcher _FilesWatcher;
         private FileSystemWatcher _DirectoriesWatcher;
-        private readonly string _FileNamePath;
+        private readonly string _FilePath;
         private readonly string _FileName;
         private readonly string _DirectoryPath;
-        private readonly string _DirectoryName;
+        private readonly string _ParentDirectoryPath;
 
         public event EventHandler Changed
         {
@@ -52,12 +52,12 @@ namespace Plugins.CustomTitle
             // Starts with a no-op delegate so FileOrDirectoryChanged can invoke _Changed without a
             // null check; callers cannot remove this anonymous delegate.
             _Changed = delegate { };
-            _FileNamePath = path;
+            _FilePath = path;
             _FileName = Path.GetFileName(path);
-            _DirectoryPath = Path.GetDirectoryName(_FileNamePath);
+            _DirectoryPath = Path.GetDirectoryName(_FilePath);
             // Parent of the settings folder, e.g. C:\a\b\s.json gives _DirectoryPath C:\a\b and
-            // _DirectoryName C:\a; watching C:\a is what lets a rename of folder b be seen.
-            _DirectoryName = Path.GetDirectoryName(_DirectoryPath);
+            // _ParentDirectoryPath C:\a; watching C:\a is what lets a rename of folder b be seen.
+            _ParentDirectoryPath = Path.GetDirectoryName(_DirectoryPath);
         }
 
         public void Start()
@@ -79,7 +79,7 @@ namespace Plugins.CustomTitle
                     _FilesWatcher.Renamed += FileSystemEventHandler_Invoked;
                     _FilesWatcher.EnableRaisingEvents = true;
 
-                    _DirectoriesWatcher = new FileSystemWatcher(_DirectoryName);
+                    _DirectoriesWatcher = new FileSystemWatcher(_ParentDirectoryPath);
                     _DirectoriesWatcher.IncludeSubdirectories = false;
                     _DirectoriesWatcher.Renamed += FileSystemEventHandler_Invoked;
                     _DirectoriesWatcher.EnableRaisingEvents = true;
@@ -122,7 +122,7 @@ namespace Plugins.CustomTitle
                 // Drops events that arrive after Stop has cleared the watcher.
                 if (_FilesWatcher != null)
                 {
-                    if (string.Compare(e.FullPath, _FileNamePath, StringComparison.OrdinalIgnoreCase) == 0)
+                    if (string.Compare(e.FullPath, _FilePath, StringComparison.OrdinalIgnoreCase) == 0)
                     {
                         FileOrDirectoryChanged();
                     }
@@ -137,8 +137,8 @@ namespace Plugins.CustomTitle
             // another file is renamed onto it.
             if (string.Compare(e.OldFullPath, _DirectoryPath, StringComparison.OrdinalIgnoreCase) == 0 && File.Exists(Path.Combine(e.FullPath, _FileName)) ||
                 string.Compare(e.FullPath, _DirectoryPath, StringComparison.OrdinalIgnoreCase) == 0 && File.Exists(Path.Combine(e.FullPath, _FileName)) ||
-                string.Compare(e.OldFullPath, _FileNamePath, StringComparison.OrdinalIgnoreCase) == 0 ||
-                string.Compare(e.FullPath, _FileNamePath, StringComparison.OrdinalIgnoreCase) == 0
+                string.Compare(e.OldFullPath, _FilePath, StringComparison.OrdinalIgnoreCase) == 0 ||
+                string.Compare(e.FullPath, _FilePath, StringComparison.OrdinalIgnoreCase) == 0
                 )
             {
                 FileOrDirectoryChanged();

@@ -26,13 +26,13 @@ public partial class CustomTitlePlugin : IDisposable
 
         // The rules file sitting in the data directory is the old location; it is moved to the
         // local path returned by the retriever before the empty-file step runs.
-        var assemblyRulesFile = Path.Combine(appSettingsSnapshot.DataDir(), RulesFileName);
+        var oldRulesFile = Path.Combine(appSettingsSnapshot.DataDir(), RulesFileName);
         var localRulesFile = _customTitleRetreiver.GetLocalRulesFilePath();
 
-        MoveRulesFiles(assemblyRulesFile, localRulesFile);
+        MoveRulesFiles(oldRulesFile, localRulesFile);
         // Runs after the move so an existing rules file is never overwritten; only a missing one
         // is created, holding "{}".
-        MoveRuleFile(_customTitleRetreiver.GetLocalRulesFilePath());
+        EnsureRuleFile(_customTitleRetreiver.GetLocalRulesFilePath());
     }
 
     private void AppSettingsChanged(IGlobalAppSettingsSnapshot appSettings)
@@ -42,18 +42,18 @@ public partial class CustomTitlePlugin : IDisposable
         _jumpListRecentFileRetriever.SetIsEnabled(enabled ?? false);
     }
 
-    private void MoveRulesFiles(string assemblyFile, string localFile)
+    private void MoveRulesFiles(string oldFile, string localFile)
     {
         try
         {
-            if (!File.Exists(assemblyFile)) return;
+            if (!File.Exists(oldFile)) return;
 
             // A file holding exactly "{}" has no rules, so it is deleted instead of moved.
-            var isAssemblyCleaned = File.ReadAllText(assemblyFile) == "{}";
+            var isOldCleaned = File.ReadAllText(oldFile) == "{}";
 
-            if (isAssemblyCleaned)
+            if (isOldCleaned)
             {
-                File.Delete(assemblyFile);
+                File.Delete(oldFile);
             }
             else
             {
@@ -72,7 +72,7 @@ public partial class CustomTitlePlugin : IDisposable
                     EnsureDirectory(localFile);
                 }
 
-                File.Move(assemblyFile, localFile);
+                File.Move(oldFile, localFile);
             }
         }
         catch (Exception e)
@@ -81,7 +81,7 @@ public partial class CustomTitlePlugin : IDisposable
         }
     }
 
-    private void MoveRuleFile(string filePath)
+    private void EnsureRuleFile(string filePath)
     {
         try
         {

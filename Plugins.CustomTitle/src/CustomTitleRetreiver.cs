@@ -88,9 +88,9 @@ namespace Plugins.CustomTitle
                     {
                         var documentGroupName = ""; // Std group regex
                         var documentName = ""; // Std name regex
-                        if (rule.TitleReplacement != null)
+                        if (rule.GroupReplacement != null)
                         {
-                            if (this.TryReplace(application.WindowTitle, rule.TitlePattern, rule.TitleReplacement, out var replaced))
+                            if (this.TryReplace(application.WindowTitle, rule.GroupPattern, rule.GroupReplacement, out var replaced))
                             {
                                 documentGroupName = replaced;
                             }
@@ -103,7 +103,7 @@ namespace Plugins.CustomTitle
                         }
                         else
                         {
-                            var match = Regex.Match(application.WindowTitle, rule.TitlePattern); // Std group regex match
+                            var match = Regex.Match(application.WindowTitle, rule.GroupPattern); // Std group regex match
                             // Groups[0] is the whole match. The first non-empty captured group
                             // wins. Example: "^(.*) - Word$" on "Report.docx - Word" gives
                             // "Report.docx". With no match or no groups the name stays empty, and
@@ -160,7 +160,7 @@ namespace Plugins.CustomTitle
                             {
                                 // ProcessId.Value throws if the application has no process id.
                                 var (recentFile, checkedFileExist) = this._jumpListRecentFileRetriever.GetRecentFilePathDocument(documentGroupName, application.ProcessId.Value);
-                                 var document = new DocumentInfo
+                                var document = new DocumentInfo
                                 {
                                     DocumentGroupName = documentGroupName,
                                     DocumentName = recentFile ?? documentName,
@@ -283,9 +283,9 @@ namespace Plugins.CustomTitle
                     .Select(x => new RuleEntry
                     {
                         ProcessName = x[0].Trim(),
-                        TitlePattern = x[1].Trim(),
+                        GroupPattern = x[1].Trim(),
                         DocumentPattern = GetField(x, 2),
-                        TitleReplacement = GetField(x, 3),
+                        GroupReplacement = GetField(x, 3),
                         DocumentReplacement = GetField(x, 4)
                     })
                     .ToArray();
@@ -311,9 +311,9 @@ namespace Plugins.CustomTitle
         private class RuleEntry
         {
             public string ProcessName { get; set; } // executable
-            public string TitlePattern { get; set; } // groupRegex
+            public string GroupPattern { get; set; } // groupRegex
             public string DocumentPattern { get; set; } // documentRegex
-            public string TitleReplacement { get; set; } // groupReplacement
+            public string GroupReplacement { get; set; } // groupReplacement
             public string DocumentReplacement { get; set; } // documentReplacement
         }
     }
