@@ -29,7 +29,7 @@ public partial class ExchangeCalendarActivityFetcher
                 () => _timelineEntityFactory.Create<Group>(timeline),
                 () => _timelineEntityFactory.Create<Activity>(timeline),
                 date.AsStartDateTime(dayStartShift), (date + 1).AsStartDateTime(dayStartShift),
-                _office365CalenderService, _IPE.Decrypt, dayStartShift));
+                _office365CalendarService, _passwordProtection.Decrypt, dayStartShift));
         }
 
         return activities.ToArray();

@@ -15,16 +15,16 @@ public partial class ExchangeCalendarActivityFetcher : IActivityFetcher
 {
 	private readonly ITimelineEntityFactory _timelineEntityFactory;
 	private readonly Office365Credentials _credentials;
-	private readonly Office365CalendarService _office365CalenderService;
-	private readonly IPE _IPE;
+	private readonly Office365CalendarService _office365CalendarService;
+	private readonly IPE _passwordProtection;
 	private readonly GlobalAppSettings _globalAppSettings;
 
-	public ExchangeCalendarActivityFetcher(ITimelineEntityFactory timelineEntityFactory, Office365Credentials credentials, Office365CalendarService office365CalenderService, IPE iIpe, GlobalAppSettings globalAppSettings)
+	public ExchangeCalendarActivityFetcher(ITimelineEntityFactory timelineEntityFactory, Office365Credentials credentials, Office365CalendarService office365CalendarService, IPE passwordProtection, GlobalAppSettings globalAppSettings)
 	{
 		_timelineEntityFactory = timelineEntityFactory;
-		_office365CalenderService = office365CalenderService;
+		_office365CalendarService = office365CalendarService;
 		_credentials = credentials;
-		_IPE = iIpe;
+		_passwordProtection = passwordProtection;
 		_globalAppSettings = globalAppSettings;
 	}
 

@@ -19,7 +19,7 @@ public partial class ExchangeCalendarDayViewLoader
         return ExchangeCalendarImporter.GetEvents(calendarTimeline,
             () => _timelineEntityFactory.Create<Group>(timeline),
             () => _timelineEntityFactory.Create<Activity>(timeline),
-            from, to, _office365CalendarService, _IPE.Decrypt,
+            from, to, _office365CalendarService, _passwordProtection.Decrypt,
             _globalAppSettings.GetSnapshot(null, false).GetDayStartShift());
     }
 }

@@ -21,15 +21,15 @@ public partial class ExchangeCalendarDayViewLoader : IDayViewLoader
 	private readonly ITimelineEntityFactory _timelineEntityFactory;
 	private readonly Office365Credentials _credentials;
 	private readonly Office365CalendarService _office365CalendarService;
-	private readonly IPE _IPE;
+	private readonly IPE _passwordProtection;
 	private readonly GlobalAppSettings _globalAppSettings;
 
-	public ExchangeCalendarDayViewLoader(ITimelineEntityFactory timelineEntityFactory, Office365Credentials credentials, Office365CalendarService office365CalenderService, IPE iIpe, GlobalAppSettings globalAppSettings)
+	public ExchangeCalendarDayViewLoader(ITimelineEntityFactory timelineEntityFactory, Office365Credentials credentials, Office365CalendarService office365CalendarService, IPE passwordProtection, GlobalAppSettings globalAppSettings)
 	{
 		_timelineEntityFactory = timelineEntityFactory;
 		_credentials = credentials;
-		_office365CalendarService = office365CalenderService;
-		_IPE = iIpe;
+		_office365CalendarService = office365CalendarService;
+		_passwordProtection = passwordProtection;
 		_globalAppSettings = globalAppSettings;
 	}
 
@@ -70,10 +70,10 @@ public partial class ExchangeCalendarDayViewLoader : IDayViewLoader
 			}
 			else
 			{
-				var Errormessage = $"Weird, {timelines.Count} calendars were found. We needs 1";
+				var errorMessage = $"Weird, {timelines.Count} calendars were found. We needs 1";
 				// Each timeline still gets a null entry so callers see every requested key
 				// alongside the exception.
-				onLoadComplete(timelines.ToDictionary(a => a, a => (DayViewLoadResult)null), new Exception(Errormessage));
+				onLoadComplete(timelines.ToDictionary(a => a, a => (DayViewLoadResult)null), new Exception(errorMessage));
 			}
 		});
 	}

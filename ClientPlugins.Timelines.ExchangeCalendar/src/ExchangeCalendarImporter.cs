@@ -17,7 +17,7 @@ public static class ExchangeCalendarImporter
         Func<Activity> getNewActivity,
         DateTime from,
         DateTime to,
-        Office365CalendarService office365CalenderService,
+        Office365CalendarService office365CalendarService,
         Func<string, string> decryptPassword,
         TimeSpan dayStartShift)
     {
@@ -35,7 +35,7 @@ public static class ExchangeCalendarImporter
         {
             // Blocks on the async call; the method is synchronous, so callers wait for the request
             // to finish.
-            var events = office365CalenderService.GetCalendarItems(from.AddDays(-1), to.AddDays(1), timeline).Result;
+            var events = office365CalendarService.GetCalendarItems(from.AddDays(-1), to.AddDays(1), timeline).Result;
             return GetEvents(getNewActivity, getNewGroup, events, from, to, dayStartShift);
         }
 

@@ -35,12 +35,8 @@ public class ExchangeCalendarPlugin
         // The factory builds an empty timeline; account and token properties are filled in later
         // through the setup wizard.
         timelineTypeRegistry.RegisterTimelineFactory(Constants.ExchangeCalendarTimelineType,
-            () =>
-            {
-                var timeline = new ExchangeCalendarTimeline(timelineType, string.Empty, string.Empty,
-                        t => t.TimelineType.GetDefaultDisplayName());
-                return timeline;
-            });
+            () => new ExchangeCalendarTimeline(timelineType, string.Empty, string.Empty,
+                t => t.TimelineType.GetDefaultDisplayName()));
 
         timelineTypeRegistry.RegisterTimeline(timelineType);
         // Activities for this timeline type are created as single-group activities.

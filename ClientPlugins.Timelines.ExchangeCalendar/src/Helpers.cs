@@ -12,9 +12,9 @@ public static class Helpers
     public const string OutlookHeaderString = "outlook.timezone=\"UTC\"";
 
     /// <summary>The key under which Graph's answer holds the events.</summary>
-    public const string ValueCapitalized = "value";
+    public const string ValueKey = "value";
 
     /// <summary>Microsoft Graph's address; the MICROSOFT_GRAPH_URL environment variable points it elsewhere.</summary>
-    public static string MicrosfotGraphEmeaApiEndpoint =>
+    public static string MicrosoftGraphEmeaApiEndpoint =>
         Environment.GetEnvironmentVariable("MICROSOFT_GRAPH_URL") ?? "https://graph.microsoft.com/v1.0";
 }

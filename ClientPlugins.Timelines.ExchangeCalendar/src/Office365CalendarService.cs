@@ -41,7 +41,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
             httpClient.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue(Helpers.MediaTypeApplicationJson));
             httpClient.DefaultRequestHeaders.Add(Helpers.PreferHeader, Helpers.OutlookHeaderString);
             var response = await httpClient.GetAsync(
-                $"{Helpers.MicrosfotGraphEmeaApiEndpoint}/me/calendar/calendarView?startDateTime={from:yyyy-MM-dd}&endDateTime={to:yyyy-MM-dd}").ConfigureAwait(false);
+                $"{Helpers.MicrosoftGraphEmeaApiEndpoint}/me/calendar/calendarView?startDateTime={from:yyyy-MM-dd}&endDateTime={to:yyyy-MM-dd}").ConfigureAwait(false);
             string content = await response.Content.ReadAsStringAsync().ConfigureAwait(false);
             if (!response.IsSuccessStatusCode)
             {
@@ -50,7 +50,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
             }
 
             var val = JToken.Parse(content);
-            return JsonConvert.DeserializeObject<Office365CalendarItem[]>(val[Helpers.ValueCapitalized]!.ToString(), JsonSettings.Default)!;
+            return JsonConvert.DeserializeObject<Office365CalendarItem[]>(val[Helpers.ValueKey]!.ToString(), JsonSettings.Default)!;
         }
 
         async Task EnsureAccessToken(ExchangeCalendarTimeline? timeline)

@@ -25,9 +25,9 @@ public class ExchangeCalendarService
             }
         };
 
-        EndpointAddress endPointPoint = new EndpointAddress(endPointUri);
+        EndpointAddress endPointAddress = new EndpointAddress(endPointUri);
 
-        using Exchange365WS.ExchangeServicePortTypeClient service = new Exchange365WS.ExchangeServicePortTypeClient(binding, endPointPoint);
+        using Exchange365WS.ExchangeServicePortTypeClient service = new Exchange365WS.ExchangeServicePortTypeClient(binding, endPointAddress);
 
         service.ClientCredentials.UserName.UserName = username;
         service.ClientCredentials.UserName.Password = password;

@@ -22,8 +22,8 @@ public partial class AddExchangeCalendarSourceTimelineViewModel : WizardModel<Ti
     readonly ITimelineEntityFactory _timelineEntityFactory;
     readonly Office365Authentication _authentication;
     readonly Office365Credentials _credentials;
-    readonly Office365CalendarService _office365CalenderService;
-    readonly IPE _iIpe;
+    readonly Office365CalendarService _office365CalendarService;
+    readonly IPE _passwordProtection;
     readonly GlobalAppSettings _globalAppSettings;
 
     bool _isExistingTimeline;
@@ -44,7 +44,7 @@ public partial class AddExchangeCalendarSourceTimelineViewModel : WizardModel<Ti
     #region properties
 
     /// <summary>
-    /// Calender connection test process command
+    /// Calendar connection test process command
     /// </summary>
     public DelegateCommand TestConnectionCommand { get => _testConnectionCommand; set => _testConnectionCommand = value; }
 
@@ -121,16 +121,16 @@ public partial class AddExchangeCalendarSourceTimelineViewModel : WizardModel<Ti
         ITimelineEntityFactory timelineEntityFactory,
         Office365Credentials credentials,
         Office365Authentication authentication,
-        Office365CalendarService office365CalenderService,
-        IPE iIpe,
+        Office365CalendarService office365CalendarService,
+        IPE passwordProtection,
         GlobalAppSettings globalAppSettings)
     {
         _timelineFactory = timelineFactory;
         _timelineEntityFactory = timelineEntityFactory;
         _credentials = credentials;
         _authentication = authentication;
-        _office365CalenderService = office365CalenderService;
-        _iIpe = iIpe;
+        _office365CalendarService = office365CalendarService;
+        _passwordProtection = passwordProtection;
         _globalAppSettings = globalAppSettings;
 
         Name = Translation.Current["Exchange Calendar"];
@@ -191,7 +191,7 @@ public partial class AddExchangeCalendarSourceTimelineViewModel : WizardModel<Ti
             await _authentication.RefreshTokenSilentlyAsync(!_isExistingTimeline).ConfigureAwait(false);
             // Fetching today's entries (from and to both today's midnight) proves the token works
             // against the calendar, not just against sign-in.
-            await _office365CalenderService.GetCalendarItems(Clock.Now().Date, Clock.Now().Date, null);
+            await _office365CalendarService.GetCalendarItems(Clock.Now().Date, Clock.Now().Date, null);
             IsAuthSuccess = true;
         }
         catch (Exception ex)
