@@ -128,8 +128,7 @@ namespace ClientPlugins.Timelines.GoogleCalendar
             // SingleEvents expands recurring events into separate instances, so each occurrence in
             // the range is returned on its own.
             request.SingleEvents = true;
-            var result = await request.ExecuteAsync().ConfigureAwait(true);
-            return result;
+            return await request.ExecuteAsync().ConfigureAwait(true);
         }
 
         public async Task<Wizard.GoogleCalendarListItem[]> GetCalendarList(string timelineKey)

@@ -30,7 +30,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar
         public IEnumerable<Activity> Enumerate(Timeline timeline, int startDate, int endDate, string query, bool matchAdditionalData)
         {
             OutlookCalendarTimeline currTimeline = (OutlookCalendarTimeline)timeline;
-            var dayStartShift = (TimeSpan)globalAppSettings.GetSnapshot().GetDayStartShift();
+            var dayStartShift = globalAppSettings.GetSnapshot().GetDayStartShift();
 
             // Day numbers count down; if startDate is after endDate the loop never runs and
             // nothing is returned.

@@ -58,7 +58,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar
                                         () => timelineEntityFactory.Create<Activity>(currTimeline),
                                         fromLocalTime,
                                         toLocalTime,
-                                        (TimeSpan)globalAppSettings.GetSnapshot().GetDayStartShift());
+                                        globalAppSettings.GetSnapshot().GetDayStartShift());
 
                                     return new DayViewLoadResult(allDayActivities, Array.Empty<Folder>(), null);
                                 }), null);

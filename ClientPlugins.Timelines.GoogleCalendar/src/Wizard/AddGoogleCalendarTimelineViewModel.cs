@@ -321,11 +321,11 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
 			calendarTimeline.CalendarsToShow = this.CalendarList.Where(s => s.IsChecked).Select(s => s.Id).ToArray();
 			if (this.State.EditedTimeline == null)
 			{
-				this.State.AddTimeline((Timeline)calendarTimeline);				
+				this.State.AddTimeline(calendarTimeline);				
 			}
 			else
 			{
-				this.State.UpdateTimeline((Timeline)calendarTimeline);
+				this.State.UpdateTimeline(calendarTimeline);
 			}
 
 			return true;
@@ -363,8 +363,7 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
 
 		private async Task<bool> AuthorizeInternal(CancellationToken cancellationToken)
 		{
-			UserCredential authorizeResult = await this.googleCalendarService.GetCredentialsAsync(this.googleAccountClientId, cancellationToken);
-			this.credentials = authorizeResult;
+			this.credentials = await this.googleCalendarService.GetCredentialsAsync(this.googleAccountClientId, cancellationToken);
 			// Null credentials mean the sign-in produced no result.
 			return this.credentials != null;
 		}
